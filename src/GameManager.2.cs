@@ -9,7 +9,6 @@ using UnityEngine.EventSystems;
 using System.Diagnostics;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using Debug = UnityEngine.Debug;
-using beltanix;
 
 public partial class GameManager : MonoBehaviour
 {

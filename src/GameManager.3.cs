@@ -274,7 +274,7 @@ public partial class GameManager : MonoBehaviour {
         tutorialOpenChest.SetActive(true);
     }
 
-    bool nextLevelX = false, newLevelInWay = false, redWord = false;
+    bool redWord = false;
     public void NextLevelAndShared()
     {
         nextLevelX = true;
@@ -518,9 +518,9 @@ public partial class GameManager : MonoBehaviour {
 
     public IEnumerator AddCoins(int aCoins, Vector3 newVec, Vector3 iconScale, bool addFake)
     {
-        // Only one coin animation runs at a time; a call made while another is running returns at
-        // once, but the coins are not added in that case either.
-        if (pauseToAddCoins) yield break;
+        // Only one coin animation runs at a time; a call made while another is running only adds
+        // its coins, which the running one shows when it ends.
+        if (pauseToAddCoins) { GameCenter.w_coins += aCoins; yield break; }
         pauseToAddCoins = true;
 
         int oldCoins = GameCenter.w_coins;

@@ -1326,6 +1326,7 @@ public partial class GameManager : MonoBehaviour
 
             GameCenter.new_chtag.re_win = 0;
             GameCenter.new_chtag.re_lost = 0;
+            SaveChallengeTags();
         }
 
         if (cht_store.mst.max_points <= 0)

@@ -788,7 +788,7 @@ public class InAppScript : MonoBehaviour
 		purD.tips = hint;
 
 
-		osapp.Vector2 gWord = GameManager._interface.hiddenWordLevel;
+		beltanix.Vector2 gWord = GameManager._interface.hiddenWordLevel;
 		purD.word_level = gWord.b;
 		purD.word_find = gWord.c;
 

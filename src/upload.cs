@@ -18,11 +18,26 @@ public class upload
 
     public void UploadSetup(string url , string content)
     {
-
+        upload_url = url;
+        content_url = content;
+        threadConnect = new Thread(UploadingNow);
+        threadConnect.IsBackground = true;
+        threadConnect.Start();
     }
 
     private void UploadingNow()
     {
-
+        try
+        {
+            using (var client = new System.Net.Http.HttpClient())
+            {
+                var answer = client.PostAsync(upload_url, new System.Net.Http.StringContent(content_url ?? string.Empty)).Result;
+                Debug.Log("Upload: " + (int)answer.StatusCode);
+            }
+        }
+        catch (Exception e)
+        {
+            Debug.Log("Upload failed: " + e.Message);
+        }
     }
 }

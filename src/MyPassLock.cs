@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class MyPassLock : MonoBehaviour
+{
+	public string passLock;
+}

@@ -1,0 +1,5 @@
+public enum audioTy
+{
+	GameSound,
+	Music
+}
