@@ -100,7 +100,7 @@ public static class Host
 		AudioScript musicScript = music.AddComponent<AudioScript>();
 		musicScript.audioType = audioTy.Music;
 		musicScript.dontDestroy = true;
-		musicScript.audioClip = new AudioClip();
+		musicScript.audioClip = new AudioClip("music", 60f);
 		gm.musicManager = music;
 		GameObject inApp = Make("_InAppPurchase", prefabs.transform);
 		inApp.AddComponent<InAppScript>();
@@ -173,7 +173,7 @@ public static class Host
 
 	static object Placeholder(Type t, string name, Transform parent, int depth)
 	{
-		if (t == typeof(AudioClip)) return new AudioClip();
+		if (t == typeof(AudioClip)) return new AudioClip(name, 0.5f);
 		if (t == typeof(Sprite)) return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
 		if (t == typeof(Texture2D)) return new Texture2D(1, 1);
 		if (t == typeof(TextAsset)) return null;

@@ -34,11 +34,13 @@ public class AudioSource : Behaviour
 	/// <summary>Clips given to PlayOneShot, in order (inspection).</summary>
 	public List<AudioClip> oneShots = new List<AudioClip>();
 	bool playing;
-	public bool isPlaying => playing;
-	public void Play() { playing = clip != null; time = 0; }
-	public void Stop() { playing = false; time = 0; }
-	public void Pause() => playing = false;
-	public void UnPause() { if (clip != null) playing = true; }
+	float startedAt, pausedAt = -1;
+	/// <summary>A clip that does not loop stops once its length has played (unscaled time).</summary>
+	public bool isPlaying => playing && pausedAt < 0 && (loop || Time.unscaledTime - startedAt < clip.length);
+	public void Play() { playing = clip != null; time = 0; startedAt = Time.unscaledTime; pausedAt = -1; }
+	public void Stop() { playing = false; time = 0; pausedAt = -1; }
+	public void Pause() { if (isPlaying) pausedAt = Time.unscaledTime; }
+	public void UnPause() { if (pausedAt >= 0) { startedAt += Time.unscaledTime - pausedAt; pausedAt = -1; } }
 	public void PlayOneShot(AudioClip c) => oneShots.Add(c);
 	public void PlayOneShot(AudioClip c, float volumeScale) => oneShots.Add(c);
 }
