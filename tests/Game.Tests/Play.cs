@@ -13,7 +13,7 @@ using Xunit;
 public static class Play
 {
 	public static GameServer.Server Server;
-	static readonly string prefs = Path.Combine(Path.GetTempPath(), "game-tests-prefs.json");
+	static readonly string prefs = Path.Combine(Path.GetTempPath(), "game-tests-prefs-" + Environment.ProcessId + ".json");
 	static Dictionary<FieldInfo, object> statics;
 
 	public static GameManager GM => GameManager._interface;
@@ -28,6 +28,7 @@ public static class Play
 		Environment.SetEnvironmentVariable("UNITY_WEB_HOST", "127.0.0.1:" + Server.Port);
 		Environment.SetEnvironmentVariable("UNITY_PREFS_PATH", prefs);
 		Environment.SetEnvironmentVariable("UNITY_QUIET", "1");
+		Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", Path.Combine(Here(), "..", "..", "src", "Resources"));
 		Engine.Reset();
 		ResetStatics();
 		if (!keepSave) File.Delete(prefs);
@@ -42,6 +43,8 @@ public static class Play
 		// The launcher scene has no GameManager yet: MobileAds' first video check stops there, as the game's own code does.
 		Engine.Errors.RemoveAll(e => e.StackTrace != null && e.StackTrace.Contains("MobileAds.OnVideoAdsChecking"));
 	}
+
+	static string Here([System.Runtime.CompilerServices.CallerFilePath] string file = "") { return Path.GetDirectoryName(file); }
 
 	/// <summary>A save past the first levels: the next launch opens the menu.</summary>
 	public static void SaveAt(Dictionary<string, object> s, int chapter, int level, int allLevel, int coins = 0)
