@@ -108,6 +108,7 @@ public static class Host
 		gm.autoSelectSource = Enumerable.Range(0, 4).Select(i => Make("autoSelectSource" + i, root.transform).GetComponent<AudioSource>()).ToArray();
 		Wire(gm, root.transform, 3);
 		gm.chapterManager.levelChapterUI.eventShow[1] = Make("levelItem", prefabs.transform);
+		gm.chapterManager.levelChapterUI.eventShow[0].SetActive(true); // the level list's content, shown with its window
 		Wire(gm.chapterManager.levelChapterUI.eventShow[1].AddComponent<ItemScript>(), gm.chapterManager.levelChapterUI.eventShow[1].transform, 1);
 		foreach (FieldInfo f in Fields(typeof(GameManager)).Concat(Fields(typeof(chpN)))) {
 			if (!windows.Contains(f.Name)) continue;

@@ -15,6 +15,7 @@ public static class Play
 	public static GameServer.Server Server;
 	static readonly string prefs = Path.Combine(Path.GetTempPath(), "game-tests-prefs-" + Environment.ProcessId + ".json");
 	static Dictionary<FieldInfo, object> statics;
+	static HashSet<FieldInfo> startEmpty;
 
 	public static GameManager GM => GameManager._interface;
 
@@ -64,16 +65,19 @@ public static class Play
 			.Where(t => !t.IsGenericTypeDefinition)
 			.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			.Where(f => !f.IsLiteral && !f.Name.Contains("<"));
-		if (statics == null) statics = all.ToDictionary(f => f, f => f.GetValue(null));
+		if (statics == null) {
+			statics = all.ToDictionary(f => f, f => f.GetValue(null));
+			startEmpty = new HashSet<FieldInfo>(statics.Keys.Where(f => f.IsInitOnly && statics[f] is ICollection c && c.Count == 0));
+		}
 		foreach (var kv in statics) {
 			FieldInfo f = kv.Key;
 			object v = kv.Value;
 			if (f.IsInitOnly) {
-				if (v is IList list && !list.IsFixedSize) list.Clear();
-				else if (v is IDictionary map) map.Clear();
+				// Lists that start empty (logs, pending work) start empty again; filled tables stay.
+				if (startEmpty.Contains(f)) { (v as IList)?.Clear(); (v as IDictionary)?.Clear(); }
 				continue;
 			}
-			if (v != null && !(v is string) && !(v is Delegate) && !(v is UnityEngine.Object) && v.GetType().IsClass && v.GetType().GetConstructor(Type.EmptyTypes) != null)
+			if (v != null && v.GetType().Assembly == typeof(GameManager).Assembly && v.GetType().IsDefined(typeof(SerializableAttribute)))
 				v = Activator.CreateInstance(v.GetType());
 			f.SetValue(null, v);
 		}
