@@ -270,7 +270,9 @@ public static class Host
 				.Concat(new[] { gm.completedPanel, gm.chapterCompletedPanel, gm.newUpdateButton }.Where(g => g && g.activeSelf).Select(g => g.name))));
 		}
 		MessageScript m = MessageScript._message;
-		if (m && m.window && m.window.activeSelf) s.AppendLine("message " + m.titleText.text + ": " + m.descriptionText.text);
+		if (m && m.window && m.window.activeSelf)
+			s.AppendLine("message " + string.Join(" | ", new[] { m.titleText, m.descriptionText, m.advTitleText, m.advDescriptionText }
+				.Where(t => t && !string.IsNullOrEmpty(t.text)).Select(t => t.text)));
 		if (Application.openedURLs.Count > 0) s.AppendLine("last URL " + Application.openedURLs.Last());
 		return s.ToString();
 	}

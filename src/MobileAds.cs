@@ -244,6 +244,8 @@ public class MobileAds : MonoBehaviour
 
         while (!act)
         {
+            // The launcher scene has no GameManager: wait for the first game scene.
+            while (!GameManager._interface) yield return null;
             if (GameManager._interface)
             {
                 if (GameManager._interface.mainMenu)
@@ -401,7 +403,7 @@ public class MobileAds : MonoBehaviour
 
     void OnVideoAdsChecking()
     {
-        if (GameManager._interface.fakeLevel < (GameManager.videoProcessLevel - 1))
+        if (!GameManager._interface || GameManager._interface.fakeLevel < (GameManager.videoProcessLevel - 1))
         {
             return;
         }

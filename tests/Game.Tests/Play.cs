@@ -41,8 +41,6 @@ public static class Play
 				if (kv.Value is int i) PlayerPrefs.SetInt(kv.Key, i); else PlayerPrefs.SetString(kv.Key, kv.Value.ToString());
 		}
 		Host.Start();
-		// The launcher scene has no GameManager yet: MobileAds' first video check stops there, as the game's own code does.
-		Engine.Errors.RemoveAll(e => e.StackTrace != null && e.StackTrace.Contains("MobileAds.OnVideoAdsChecking"));
 	}
 
 	static string Here([System.Runtime.CompilerServices.CallerFilePath] string file = "") { return Path.GetDirectoryName(file); }

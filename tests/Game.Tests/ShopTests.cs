@@ -203,7 +203,9 @@ public class ShopTests
 	{
 		Menu(allLevel: 10);
 		Host.Tap("StartGame");
-		Host.Wait(3);
+		Host.Wait(65);
+		// The in-level panel is filled by the banner loop once its ads_timer has passed.
+		Assert.NotEmpty(Play.GM.naitveAds2Panel.textUI.text);
 		for (int i = 0; i < 3; i++) {
 			Assert.DoesNotContain(TapsellPlus.Log, l => l.StartsWith("show"));
 			foreach (string w in Play.Words) Host.Swipe(w);
