@@ -17,7 +17,6 @@ public static class Host
 	static readonly string[] windows = { "gameShopPanel", "hiddenWordsPanel", "dictionaryPanel", "dailyChallenge_menu",
 		"specialWordsListPanel", "gameRatePanel", "levelChapterUI", "chapterRoot", "userSpecialOffer", "allSpecialOffer" };
 	static GameObject prefabs;
-	public static readonly List<string> Output = new List<string>();
 
 	/// <summary>Registers the three scenes and opens scene 0, as the player does on launch.</summary>
 	public static void Start()
