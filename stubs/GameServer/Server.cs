@@ -20,7 +20,7 @@ namespace GameServer
         public int Package;         // the game's package id (form field "amount")
         public int Amount;          // price: rial for pay.ir, toman for zarinpal
         public int Coins;
-        public bool Paid;           // set only by a test (MarkPaid or GET /test/pay)
+        public bool Paid;           // set only by a test's own call (MarkPaid)
         public bool Verified;       // a confirm answered it paid (answered once)
         public string RefId;
         public DateTime Created;
@@ -36,7 +36,6 @@ namespace GameServer
 
     public class Server : IDisposable
     {
-        const string PurchasesDir = "/fandogh/Purchases/";
         // package id -> (price in toman, coins), as the game's shop sells them (rial = toman * 10).
         static readonly Dictionary<int, (int toman, int coins)> packages = new Dictionary<int, (int, int)>
         {
@@ -168,25 +167,21 @@ namespace GameServer
                 if (name.Length == 0 || !File.Exists(file)) return (404, "not found", text);
                 return (200, File.ReadAllText(file, Encoding.UTF8), name.EndsWith(".json") ? json : text);
             }
-            switch (path)
+            // The purchase pages, by what follows "/Purchases/", whatever folder stands before it.
+            int dir = path.IndexOf("/Purchases/");
+            switch (dir < 0 ? null : path.Substring(dir + "/Purchases/".Length))
             {
-                case PurchasesDir + "google_code/res/send.php": return (200, NewTransaction("payir", form), json);
-                case PurchasesDir + "google_code/res/zarinpal.php": return (200, NewTransaction("zarinpal", form), json);
-                case PurchasesDir + "google_code/confirm.php": return Confirm("payir", form);
-                case PurchasesDir + "google_code/zarinpal_confirm.php": return Confirm("zarinpal", form);
-                case PurchasesDir + "Purchase.php":
-                case PurchasesDir + "Purchase_GooglePlay.php":
+                case "google_code/res/send.php": return (200, NewTransaction("payir", form), json);
+                case "google_code/res/zarinpal.php": return (200, NewTransaction("zarinpal", form), json);
+                case "google_code/confirm.php": return Confirm("payir", form);
+                case "google_code/zarinpal_confirm.php": return Confirm("zarinpal", form);
+                case "Purchase.php":
+                case "Purchase_GooglePlay.php":
                     lock (gate) purchases.Add(new PurchaseRecord { Path = path, Form = form, Received = DateTime.Now });
                     return (200, "OK", text);
-                case "/test/pay":
-                    return long.TryParse(Get(form, "id"), out long id) && MarkPaid(id) ? (200, "OK", text) : (404, "no such transaction", text);
-                case "/test/transactions": return (200, JsonSerializer.Serialize(Transactions, JsonOptions), json);
-                case "/test/purchases": return (200, JsonSerializer.Serialize(Purchases, JsonOptions), json);
             }
             return (404, "not found", text);
         }
-
-        static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { IncludeFields = true };
 
         static string Get(Dictionary<string, string> form, string key) => form.TryGetValue(key, out var v) ? v : null;
 

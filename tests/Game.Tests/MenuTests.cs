@@ -169,7 +169,7 @@ public class MenuTests
 				Play.Wait(2);
 			}
 			if (reply > 0) {
-				Assert.Equal((1, "bazaar://details?id=com.evrevio.fandogh"), (Scene, Application.openedURLs.Last()));
+				Assert.Equal((1, "bazaar://details?id=" + RateGame.AndroidClass.appPackageName), (Scene, Application.openedURLs.Last()));
 				Host.Tap("StartGame");
 			}
 			Play.Wait(2);

@@ -222,7 +222,7 @@ public class ServiceTests
 	public void UploadPostsItsContentInTheBackground()
 	{
 		Play.Start(save: s => Play.SaveAt(s, 1, 3, 3));
-		new upload(Play.Server.BaseUrl + "/fandogh/Purchases/Purchase.php", "id=upload-7&coins=360");
+		new upload(Play.Server.BaseUrl + "/records/Purchases/Purchase.php", "id=upload-7&coins=360");
 		Until(() => Play.Server.Purchases.Any(p => p.Form.GetValueOrDefault("id") == "upload-7"));
 		Assert.Equal("360", Play.Server.Purchases.Last(p => p.Form.GetValueOrDefault("id") == "upload-7").Form["coins"]);
 	}
