@@ -4,8 +4,12 @@ public static class GameCenter
 {
 	public const string market_name = "bazaar";
 
-	// Build flag and the values the server's config sets (MobileAds.ServerMessageUpdate).
+	// Build flag (the GooglePlay build property defines GOOGLEPLAY) and the values the server's config sets (MobileAds.ServerMessageUpdate).
+#if GOOGLEPLAY
+	public static bool googleplay_support = true;
+#else
 	public static bool googleplay_support = false;
+#endif
 	public static bool locked_shop, force_direct_purchase, zarinpal_method, push_new_update;
 	public static int max_video_ads;
 	public static string package_installed = string.Empty;
