@@ -53,7 +53,7 @@ public static class Host
 		for (int c = 0; c < counts.Length; c++)
 			for (int l = 1; l <= counts[c]; l++) days.Add(new Vector2(c + 1, l));
 		startup.challenges = days.ToArray();
-		startup.updateReward = new rewUp { version = Application.version, reward = 0, code = "u" + Application.version };
+		startup.updateReward = new rewUp { version = Application.version, reward = 40, code = "u" + Application.version };
 		launcher.AddComponent<FastStartScript>().fastLevelLoadID = 2;
 		launcher.AddComponent<GameControllerExample>();
 		GameObject inApp = Make("_InAppPurchase", null, false);
@@ -61,7 +61,11 @@ public static class Host
 		GameObject ads = Make("_MobileAds", null, false);
 		ads.AddComponent<MobileAds>();
 		GameObject message = Make("_Message", null, false);
-		Wire(message.AddComponent<MessageScript>(), message.transform, 2);
+		MessageScript messageScript = message.AddComponent<MessageScript>();
+		messageScript.window = Make("window", message.transform, false); // the texts and buttons show with the window
+		Wire(messageScript, messageScript.window.transform, 2);
+		foreach ((Text text, GameObject owner) in new[] { (messageScript.coinsText, messageScript.coinsLine), (messageScript.okText, messageScript.okButton), (messageScript.cancelText, messageScript.cancelButton) })
+			text.transform.SetParent(owner.transform, false);
 		foreach (GameObject go in new[] { launcher, inApp, ads, message }) {
 			UnityEngine.Object.DontDestroyOnLoad(go);
 			go.SetActive(true);
@@ -106,8 +110,13 @@ public static class Host
 		gm._inAppPurchase = inApp;
 		gm.autoSelectSource = Enumerable.Range(0, 4).Select(i => Make("autoSelectSource" + i, root.transform).GetComponent<AudioSource>()).ToArray();
 		Wire(gm, root.transform, 3);
+		Make("transactionField", gm.gameShopPanel.transform).AddComponent<InputField>(); // where the player types a transaction id
+		AudioScript completeSound = gm.completedPanel.AddComponent<AudioScript>();
+		completeSound.audioClip = new AudioClip("levelComplete", 2f);
+		completeSound.startTimer = 0.5f;
 		gm.chapterManager.levelChapterUI.eventShow[1] = Make("levelItem", prefabs.transform);
 		gm.chapterManager.levelChapterUI.eventShow[0].SetActive(true); // the level list's content, shown with its window
+		gm.dailyBonusPanel.eventShow[2].SetActive(true); // a chest to tap (DailyBonusUpdate eventShow2), shown with its window
 		Wire(gm.chapterManager.levelChapterUI.eventShow[1].AddComponent<ItemScript>(), gm.chapterManager.levelChapterUI.eventShow[1].transform, 1);
 		foreach (FieldInfo f in Fields(typeof(GameManager)).Concat(Fields(typeof(chpN)))) {
 			if (!windows.Contains(f.Name)) continue;
@@ -236,6 +245,7 @@ public static class Host
 			.Where(x => x.Name == method && x.GetParameters().Length == (arg == null ? 0 : 1))
 			.OrderBy(x => x.GetParameters().Length > 0 && x.GetParameters()[0].ParameterType == typeof(string) ? 1 : 0).First();
 		object[] args = arg == null ? new object[0] : new[] { Convert(arg, m.GetParameters()[0].ParameterType) };
+		if (args.Length > 0 && args[0] is Toggle toggle) toggle.isOn = !toggle.isOn; // a click on a toggle flips it first
 		object result = m.Invoke(obj, args);
 		if (result is IEnumerator routine) ((MonoBehaviour)obj).StartCoroutine(routine);
 		Engine.Frame();
@@ -256,7 +266,7 @@ public static class Host
 	{
 		GameManager gm = GameManager._interface;
 		StringBuilder s = new StringBuilder();
-		s.AppendLine("scene " + SceneManager.GetActiveScene().buildIndex + "  coins " + GameCenter.w_coins);
+		s.AppendLine("scene " + SceneManager.GetActiveScene().buildIndex + "  coins " + GameCenter.w_coins + "  screen " + Screen.width + "x" + Screen.height);
 		if (gm) {
 			s.AppendLine("level " + gm.chapterNumber + "-" + gm.levelNumber + " (" + gm.fakeLevel + ")  challenge " + GameCenter.challengeTimer);
 			if (!gm.mainMenu && gm.chapterWords != null && gm.chapterWords.levels != null && gm.wordCompleted != null) {
@@ -266,13 +276,17 @@ public static class Host
 			}
 			s.AppendLine("bonus bar " + GameCenter.LoadGame("hwc", "-"));
 			s.AppendLine("open " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<EscapeScipt>().Where(e => e.gameObject.activeInHierarchy).Select(e => e.name)
-				.Concat(new[] { gm.completedPanel, gm.chapterCompletedPanel, gm.newUpdateButton }.Where(g => g && g.activeSelf).Select(g => g.name))));
+				.Concat(new[] { gm.completedPanel, gm.chapterCompletedPanel, gm.newUpdateButton, gm.dailyBonusPanel.gameObject }.Where(g => g && g.activeSelf).Select(g => g.name))));
 		}
 		MessageScript m = MessageScript._message;
 		if (m && m.window && m.window.activeSelf)
 			s.AppendLine("message " + string.Join(" | ", new[] { m.titleText, m.descriptionText, m.advTitleText, m.advDescriptionText }
 				.Where(t => t && !string.IsNullOrEmpty(t.text)).Select(t => t.text)));
 		if (Application.openedURLs.Count > 0) s.AppendLine("last URL " + Application.openedURLs.Last());
+		foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text)))
+			s.AppendLine(t.name + ": " + t.text);
+		string[] sounds = UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name).ToArray();
+		if (sounds.Length > 0) s.AppendLine("playing " + string.Join(", ", sounds));
 		return s.ToString();
 	}
 
@@ -281,16 +295,21 @@ public static class Host
 	{
 		string[] p = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
 		if (p.Length == 0) return true;
-		switch (p[0]) {
-			case "swipe": Console.WriteLine(Swipe(p[1]) ? "swiped " + p[1] : "no such letters: " + p[1]); break;
-			case "tap": Tap(p[1], p.Length > 2 ? p[2] : null); Wait(0.5f); break;
-			case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), p[1])); Engine.Frame(); Wait(0.5f); break;
-			case "wait": Wait(float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture)); break;
-			case "pause": Engine.SendApplicationPause(true); Engine.Frame(); break;
-			case "resume": Engine.SendApplicationPause(false); Wait(0.5f); break;
-			case "state": Console.Write(State()); break;
-			case "quit": return false;
-			default: Console.WriteLine("commands: swipe WORD | tap Method [arg] | key Escape | wait S | pause | resume | state | quit"); break;
+		try {
+			switch (p[0]) {
+				case "swipe": Console.WriteLine(Swipe(p[1]) ? "swiped " + p[1] : "no such letters: " + p[1]); break;
+				case "tap": Tap(p[1], p.Length > 2 ? p[2] : null); Wait(0.5f); break;
+				case "type": GameObject.Find(p[1]).GetComponent<InputField>().text = p.Length > 2 ? p[2] : ""; break;
+				case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), p[1])); Engine.Frame(); Wait(0.5f); break;
+				case "wait": Wait(float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+				case "pause": Engine.SendApplicationPause(true); Engine.Frame(); break;
+				case "resume": Engine.SendApplicationPause(false); Wait(0.5f); break;
+				case "state": Console.Write(State()); break;
+				case "quit": return false;
+				default: Console.WriteLine("commands: swipe WORD | tap Method [arg] | type NAME TEXT | key Escape | wait S | pause | resume | state | quit"); break;
+			}
+		} catch (Exception e) {
+			Engine.Report(e is TargetInvocationException ? e.InnerException : e); // as Unity logs an exception in a handler and goes on
 		}
 		return !Application.quitRequested;
 	}

@@ -7,7 +7,7 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		Host.Start();
-		Console.WriteLine("ready (swipe WORD | tap Method [arg] | key Escape | wait S | pause | resume | state | quit)");
+		Console.WriteLine("ready (swipe WORD | tap Method [arg] | type NAME TEXT | key Escape | wait S | pause | resume | state | quit)");
 		string line;
 		while ((line = Console.ReadLine()) != null && Host.Command(line)) { }
 		return 0;

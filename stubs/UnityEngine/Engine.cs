@@ -80,7 +80,7 @@ public static class Engine
 		foreach (var g in objects.ToArray()) if (g && g.transform.parent == null) DestroyNow(g);
 		objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); endOfFrame.Clear();
 		pending.Clear(); suspended = 0; Errors.Clear(); webWaits.Clear();
-		AudioListener.volume = 1; AudioListener.pause = false; Screen.SetResolution(720, 1280, true); Screen.sleepTimeout = SleepTimeout.SystemSetting;
+		AudioListener.volume = 1; AudioListener.pause = false; Screen.ResetSize(); Screen.sleepTimeout = SleepTimeout.SystemSetting;
 		Time.ResetTime(); Input.ResetInput();
 		Application.openedURLs.Clear(); Application.quitRequested = false;
 		SceneManager.ResetScenes();
@@ -192,7 +192,7 @@ public static class Engine
 		return null;
 	}
 
-	internal static void Report(Exception e)
+	public static void Report(Exception e)
 	{
 		Errors.Add(e);
 		Console.WriteLine("Exception: " + e);

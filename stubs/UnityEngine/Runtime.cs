@@ -88,8 +88,15 @@ public static class Application
 
 public static class Screen
 {
-	public static int width { get; private set; } = 720;
-	public static int height { get; private set; } = 1280;
+	public static int width { get; private set; }
+	public static int height { get; private set; }
+	static Screen() => ResetSize();
+	/// <summary>The start size: UNITY_SCREEN ("1080x2400"), default 720x1280.</summary>
+	internal static void ResetSize()
+	{
+		string[] size = (Environment.GetEnvironmentVariable("UNITY_SCREEN") ?? "720x1280").Split('x');
+		SetResolution(int.Parse(size[0]), int.Parse(size[1]), true);
+	}
 	public static int sleepTimeout = SleepTimeout.SystemSetting;
 	public static void SetResolution(int w, int h, bool full) { width = w; height = h; }
 	public static void SetResolution(int w, int h, bool full, int refreshRate) => SetResolution(w, h, full);

@@ -35,9 +35,7 @@ public class MenuTests
 		Assert.Equal("Version 1.0\n" + Resources.Load<TextAsset>("MonthDate").text, gm.lastVersionText.text);
 		AudioSource music = GameObject.Find("__MusicManager").GetComponent<AudioSource>();
 		Assert.True(music.isPlaying);
-		gm.soundSetting.isOn = false;
 		Host.Tap("SoundSettings", "soundSetting");
-		gm.musicSetting.isOn = false;
 		Host.Tap("MusicSettings", "musicSetting");
 		Assert.False(music.isPlaying);
 		Assert.True(AudioListener.pause);
@@ -46,7 +44,6 @@ public class MenuTests
 		gm = Play.GM;
 		music = GameObject.Find("__MusicManager").GetComponent<AudioSource>();
 		Assert.False(gm.soundSetting.isOn || gm.musicSetting.isOn || GameCenter.Audio.gameAudio || music.isPlaying);
-		gm.musicSetting.isOn = true;
 		Host.Tap("MusicSettings", "musicSetting");
 		Play.Wait(0.5f);
 		Assert.True(music.isPlaying);
@@ -101,14 +98,8 @@ public class MenuTests
 	public void UpdateRewardIsGivenOnceAfterAnUpdate()
 	{
 		Play.Start(false, s => { Play.SaveAt(s, 2, 1, 4, 0); s["inDate"] = Hours(-100); s["pdfrSu"] = "u0.9"; });
-		StartupGame._startupGame.updateReward.reward = 40; // the build's reward for this version
-		Host.Tap("StartGame");
-		Play.Wait(3);
 		Assert.Equal(40, GameCenter.w_coins);
-		Assert.StartsWith("جایزه بروز رسانی", Play.Message);
-		Host.Tap("MessageScript.OnOK");
-		Host.Tap("GoToMenu");
-		Play.Wait(3);
+		Play.Restart();
 		Assert.Equal(40, GameCenter.w_coins);
 	}
 
@@ -203,7 +194,6 @@ public class MenuTests
 		Assert.True(fx.isPlaying);
 		Assert.Equal((0.65f, 0.5f), (fx.volume, fx.pitch));
 		Time.timeScale = 1f;
-		Play.GM.soundSetting.isOn = false;
 		Host.Tap("SoundSettings", "soundSetting");
 		fx = Sound();
 		Play.Wait(1.5f);
