@@ -96,14 +96,14 @@ public struct AudioStuff{
 				aSource.Pause ();
 			}
 
-			pauseAudio = GameCenter.Audio.musicAudio;
+			pauseAudio = !GameCenter.Audio.musicAudio;
 		} else  if (audioType == audioTy.GameSound) {
 			if (GameCenter.Audio.gameAudio) {
 				aSource.UnPause ();
 			} else {
 				aSource.Pause ();
 			}
-			pauseAudio = GameCenter.Audio.gameAudio;
+			pauseAudio = !GameCenter.Audio.gameAudio;
 		}
 	}
 

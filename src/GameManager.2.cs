@@ -996,9 +996,9 @@ public partial class GameManager : MonoBehaviour
     void LoadGuessWord()
     {
         if (GameCenter.challengeTimer) return;
-        // The key joins chapter and level with no separator, so chapter 1 level 12 and chapter 11
-        // level 2 use the same key "gwn112".
-        HiddenWord loadNormalWords = JsonUtility.FromJson<HiddenWord>(GameCenter.LoadGame("gwn" + chapterNumber + "" + levelNumber, "{}"));
+        // The key joins chapter and level with a separator, so chapter 1 level 12 ("gwn1_12") and
+        // chapter 11 level 2 ("gwn11_2") keep apart.
+        HiddenWord loadNormalWords = JsonUtility.FromJson<HiddenWord>(GameCenter.LoadGame("gwn" + chapterNumber + "_" + levelNumber, "{}"));
         if (loadNormalWords.hw == null) return;
         guessWordList.Clear();
         guessWordList = loadNormalWords.hw.ToList();
@@ -1013,7 +1013,7 @@ public partial class GameManager : MonoBehaviour
     {
         guessWordList.Add(id);
         string json_hw = JsonUtility.ToJson(new HiddenWord { hw = guessWordList.ToArray() });
-        if (!GameCenter.challengeTimer) GameCenter.SaveGame("gwn" + chapterNumber + "" + levelNumber, json_hw);
+        if (!GameCenter.challengeTimer) GameCenter.SaveGame("gwn" + chapterNumber + "_" + levelNumber, json_hw);
         Debug.Log(json_hw);
     }
 }

@@ -221,7 +221,7 @@ public partial class GameManager : MonoBehaviour {
     void NextLevelUpdate()
     {
         GameCenter.DeleteKey("fnw" + fakeLevel);
-        GameCenter.DeleteKey("gwn" + chapterNumber + "" + levelNumber);
+        GameCenter.DeleteKey("gwn" + chapterNumber + "_" + levelNumber);
 
         PlayerPrefs.DeleteKey("stRand");
 

@@ -109,9 +109,6 @@ public partial class GameManager : MonoBehaviour
         int currentAllLevel = 0;
 
         chapterManager.content.sizeDelta = new Vector2(0, maxSize);
-        // The array is sized from maxChapters, but the loop runs over roJson.levels.Length, so the
-        // data must never list more chapters than maxChapters.
-        chapterManager.chapters = new ItemScript[maxChapter];
 
         int maxNormalWordCounter = 0;
         int maxHiddenWordCounter = 0;
@@ -124,6 +121,7 @@ public partial class GameManager : MonoBehaviour
 
         // From here on the chapter data decides how many rows are built.
         maxChapter = roJson.levels.Length;
+        chapterManager.chapters = new ItemScript[maxChapter];
 
         for (int i = 0; i < maxChapter; i++)
         {

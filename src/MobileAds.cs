@@ -870,11 +870,11 @@ public class MobileAds : MonoBehaviour
 
         get_com new_com = new get_com();
 
-        string url = "http://messages.example/server/messages/fn_message.json";
+        string url = "https://messages.example/server/messages/fn_message.json";
 
         if (GameCenter.googleplay_support)
         {
-            url = "http://messages.example/server/messages/fn_message_googleplay.json";
+            url = "https://messages.example/server/messages/fn_message_googleplay.json";
         }
         
         bool is_done = false;
@@ -1043,7 +1043,7 @@ public class MobileAds : MonoBehaviour
                     GameManager._interface.naitveAdsPanel.gameObject.SetActive(false);
                 }
 
-            if (!message_ok.windows_banner)
+            if (!message_ok.windows_banner && GameManager._interface.naitveAds2Panel)
             {
                 GameManager._interface.naitveAds2Panel.gameObject.SetActive(false);
             }
@@ -1074,7 +1074,7 @@ public class MobileAds : MonoBehaviour
 
         if (!message_ok.enabled) { yield break; }
 
-        url = "http://messages.example/server/messages/" + main_file;
+        url = "https://messages.example/server/messages/" + main_file;
 
         is_done = false;
 

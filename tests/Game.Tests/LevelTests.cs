@@ -137,8 +137,9 @@ public class LevelTests
 		Assert.Equal(5, Bar.a);
 		Assert.True(Play.GM.hiddenWordsUI.buttonItem.gameObject.activeSelf);
 		Host.Tap("CollectReward", "false");
+		Host.Swipe("بار"); // a star line's 5 coins come while the reward's coins still fly
 		Play.Wait(4);
-		Assert.Equal(10, GameCenter.w_coins);
+		Assert.Equal(15, GameCenter.w_coins);
 		Assert.StartsWith("0/", Play.GM.hiddenWordsUI.textUI.text);
 		Assert.False(Play.GM.hiddenWordsUI.buttonItem.gameObject.activeSelf);
 

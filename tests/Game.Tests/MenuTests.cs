@@ -136,11 +136,13 @@ public class MenuTests
 	public void StartGameAfterTheLastChapterOpensTheChapterList()
 	{
 		Play.Start(false, s => Play.SaveAt(s, 4, 1, 8));
+		Play.GM.chapterManager.maxChapters = 2; // the chapter data lists 3
 		Host.Tap("StartGame");
 		Play.Wait(2);
 		Assert.Equal(1, Scene);
 		Assert.True(Play.GM.chapterManager.chapterRoot.activeSelf);
-		Assert.All(Play.GM.chapterManager.chapters.Where(c => c), c => Assert.Equal(Play.GM.chapterManager.flagOn, c.orginalUI.sprite));
+		Assert.Equal(3, Play.GM.chapterManager.chapters.Length);
+		Assert.All(Play.GM.chapterManager.chapters, c => Assert.Equal(Play.GM.chapterManager.flagOn, c.orginalUI.sprite));
 	}
 
 	[Theory]
