@@ -19,8 +19,8 @@ public partial class GameManager : MonoBehaviour {
 				epoch = new System.DateTime(2019, 3, 11);
 			}
 			int day = (System.DateTime.Now.Date - epoch.Date).Days;
-			int n = max_challenge_days > 0 ? max_challenge_days : 270;
-			int idx = ((day % n) + n) % n;
+			int challengeDays = max_challenge_days > 0 ? max_challenge_days : 270;
+			int idx = ((day % challengeDays) + challengeDays) % challengeDays;
 
 			Vector2 lv = new Vector2(1, 1);
 			if (StartupGame._startupGame && StartupGame._startupGame.challenges != null && StartupGame._startupGame.challenges.Length > 0) {

@@ -45,11 +45,11 @@ public partial class GameManager : MonoBehaviour {
 		// A shuffle kept for this level ("stRand") is used when it holds the same letters.
 		if (!GameCenter.challengeTimer && PlayerPrefs.HasKey("stRand")) {
 			string shuffled = PlayerPrefs.GetString("stRand", string.Empty);
-			char[] a = shuffled.ToCharArray();
-			char[] b = mainWordText.ToCharArray();
-			Array.Sort(a);
-			Array.Sort(b);
-			if (new string(a) == new string(b)) {
+			char[] shuffledLetters = shuffled.ToCharArray();
+			char[] wordLetters = mainWordText.ToCharArray();
+			Array.Sort(shuffledLetters);
+			Array.Sort(wordLetters);
+			if (new string(shuffledLetters) == new string(wordLetters)) {
 				mainWordText = shuffled;
 			}
 		}
@@ -102,7 +102,7 @@ public partial class GameManager : MonoBehaviour {
 
 		allWordLines = new WordLineScript[words.Length];
 		for (int i = 0; i < words.Length; i++) {
-			GameObject row = Instantiate(mainRowLine) as GameObject;
+			GameObject row = Instantiate(mainRowLine);
 			row.name = mainRowLine.name + "_" + (i + 1);
 			FixParent(row, mainAnswerPanel);
 			row.SetActive(true);
@@ -110,7 +110,7 @@ public partial class GameManager : MonoBehaviour {
 			string word = words[i];
 			WordWriteText[] cells = new WordWriteText[word.Length];
 			for (int k = 0; k < word.Length; k++) {
-				GameObject cellObj = Instantiate(mainWordRows.gameObject) as GameObject;
+				GameObject cellObj = Instantiate(mainWordRows.gameObject);
 				cellObj.name = mainWordRows.gameObject.name + "_" + (k + 1);
 				FixParent(cellObj, row.transform);
 				cellObj.SetActive(true);

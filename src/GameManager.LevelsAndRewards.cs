@@ -32,13 +32,13 @@ public partial class GameManager : MonoBehaviour {
         {
             // In challenge mode a line counts as shown only once its last word is displayed; the
             // first qualifying line is handled and the loop stops there.
-            int leCount = -1;
+            int lineWordCount = -1;
 
             for (int i = 0; i < allWordLines.Length; i++)
             {
-                leCount = allWordLines[i].totalWords.Length;
-                bool findWord = allWordLines[i].totalWords[leCount - 1].displayWord;
-                if (!wordCompleted[i] && !findWord && allWordLines[i].canChallengeDisaplay)
+                lineWordCount = allWordLines[i].totalWords.Length;
+                bool lastWordDisplayed = allWordLines[i].totalWords[lineWordCount - 1].displayWord;
+                if (!wordCompleted[i] && !lastWordDisplayed && allWordLines[i].canChallengeDisaplay)
                 {
                     displayNext = allWordLines[i].SetDisplayConnectWord();
                     wordDisplayed = allWordLines[i].displayWordsCompleted;
@@ -74,28 +74,28 @@ public partial class GameManager : MonoBehaviour {
         }
         else
         {
-            int numWords = allWordLines.Length;
-            int wordCount = -1;
-            int wordnx = 0;
+            int lineCount = allWordLines.Length;
+            int lineIndex = -1;
+            int wordIndex = 0;
             int counter = 0;
             // Outside challenge mode, lines are scanned column by column: the word at each
             // position in every line, then the next position. The counter stops the loop once it
             // goes past the total word count, in case every word is already shown.
             while (!displayNext)
             {
-                wordCount++;
-                if (wordCount >= numWords)
+                lineIndex++;
+                if (lineIndex >= lineCount)
                 {
-                    wordCount = 0;
-                    wordnx++;
+                    lineIndex = 0;
+                    wordIndex++;
                 }
 
-                if (wordnx < allWordLines[wordCount].totalWords.Length)
+                if (wordIndex < allWordLines[lineIndex].totalWords.Length)
                 {
-                    if (!wordCompleted[wordCount] && !allWordLines[wordCount].totalWords[wordnx].displayWord)
+                    if (!wordCompleted[lineIndex] && !allWordLines[lineIndex].totalWords[wordIndex].displayWord)
                     {
-                        displayNext = allWordLines[wordCount].SetDisplayConnectWord();
-                        SaveGuessWord(wordCount);
+                        displayNext = allWordLines[lineIndex].SetDisplayConnectWord();
+                        SaveGuessWord(lineIndex);
                         break;
                     }
                 }
@@ -121,7 +121,7 @@ public partial class GameManager : MonoBehaviour {
             useHintCounter++;
             PlayerPrefs.SetInt("glvl", useHintCounter);
 
-            GameCenter.SendTag("UseTips", (int)useHintCounter);
+            GameCenter.SendTag("UseTips", useHintCounter);
 
             if (GameCenter.challengeTimer)
             {
@@ -244,7 +244,7 @@ public partial class GameManager : MonoBehaviour {
 
         yield return new WaitForSeconds(0.56f);
 
-        bool find_b = false;
+        bool stopRefreshing = false;
 
         nativeBannerLoad = false;
 
@@ -256,7 +256,7 @@ public partial class GameManager : MonoBehaviour {
 
         // This loop has no exit. It keeps refreshing the ad every second while an ad is loaded,
         // until the coroutine's object is destroyed by the next scene load.
-        while (!find_b)
+        while (!stopRefreshing)
         {
             if (MobileAds.nativeAd != null)
             {
@@ -565,21 +565,21 @@ public partial class GameManager : MonoBehaviour {
 
         yield return new WaitForSeconds(0.75f);
 
-        bool reciveCoin = false;
-        bool fiStep = false;
-        int neCoins = 0;
+        bool countingDone = false;
+        bool reachedCounter = false;
+        int countedCoins = 0;
 
         // The animator is switched off so it no longer drives the position, and MoveTowards below
         // can move the effect toward the counter.
         anim.enabled = false;
 
-        while (!reciveCoin)
+        while (!countingDone)
         {
             addCoinsEffect.transform.position = Vector3.MoveTowards(addCoinsEffect.transform.position, coinsNumberText.transform.position, 70 * Time.deltaTime);
 
             float dist = Vector3.Distance(addCoinsEffect.transform.position, coinsNumberText.transform.position);
 
-            if (dist < 0.25f && !fiStep)
+            if (dist < 0.25f && !reachedCounter)
             {
                 addCoinsEffect.gameObject.SetActive(false);
                 if (addFake)
@@ -593,39 +593,39 @@ public partial class GameManager : MonoBehaviour {
                     coinsNumberEffect.Play(true);
                 }
 
-                fiStep = true;
+                reachedCounter = true;
                 PlaySounds(coinsAudio, addCoinsAudio);
             }
 
-            if (fiStep)
+            if (reachedCounter)
             {
                 // Each frame after arrival the counter grows by 1 plus one twentieth of the
                 // amount, so 100 coins take 6 per frame and about 17 frames to count up.
-                neCoins += (1 + (aCoins / 20));
+                countedCoins += (1 + (aCoins / 20));
 
-                coinsNumberText.text = "" + (oldCoins + neCoins);
+                coinsNumberText.text = "" + (oldCoins + countedCoins);
                 if (addFake)
                 {
-                    coinsFake.SetText("" + (oldCoins + neCoins));
+                    coinsFake.SetText("" + (oldCoins + countedCoins));
                 }
 
                 // The counter can step past the target; the text is then set to the stored total
                 // after the loop, so the last shown value is exact.
-                if (neCoins >= aCoins) reciveCoin = true;
+                if (countedCoins >= aCoins) countingDone = true;
             }
 
             yield return new WaitForEndOfFrame();
         }
-        int coinsFx = GameCenter.w_coins;
+        int totalCoins = GameCenter.w_coins;
         if (addFake)
         {
-            coinsFake.SetText("" + coinsFx);
+            coinsFake.SetText("" + totalCoins);
         }
 
         CoinsUpdate();
         pauseToAddCoins = false;
 
-        GameCenter.SendTag("Coins", coinsFx);
+        GameCenter.SendTag("Coins", totalCoins);
     }
 
     public static DateTime StringToDateTime(string lastTime)
@@ -842,15 +842,15 @@ public partial class GameManager : MonoBehaviour {
         anim.enabled = false;
         anim.enabled = true;
 
-        bool reciveCoin = false;
-        bool fiStep = false;
+        bool wordDelivered = false;
+        bool wordArrived = false;
 
-        bool checkRew = AddHideenWords();
+        bool rewardReady = AddHideenWords();
         beltanix.Vector2 neHedden = hiddenWordLevel;
 
         anim.enabled = false;
 
-        while (!reciveCoin)
+        while (!wordDelivered)
         {
             addHWord.transform.position = Vector3.MoveTowards(addHWord.transform.position, hiddenWordsUI.orginalUI.transform.position, 30 * Time.deltaTime);
 
@@ -858,17 +858,17 @@ public partial class GameManager : MonoBehaviour {
             // Within 9 units, the word is treated as delivered on the next step.
             float dist = Vector3.Distance(addHWord.transform.position, coinsNumberText.transform.position);
 
-            if (dist < 9f && !fiStep)
+            if (dist < 9f && !wordArrived)
             {
                 addHWord.SetActive(false);
 
-                fiStep = true;
-                if (!checkRew) PlaySounds(hiddenWordsUI.gameObject.GetComponent<AudioSource>(), addToBookAudio);
+                wordArrived = true;
+                if (!rewardReady) PlaySounds(hiddenWordsUI.gameObject.GetComponent<AudioSource>(), addToBookAudio);
             }
 
-            if (fiStep)
+            if (wordArrived)
             {
-                reciveCoin = true;
+                wordDelivered = true;
                 hiddenWordsUI.eventShow[1].SetActive(false);
                 hiddenWordsUI.eventShow[1].SetActive(true);
                 hiddenWordsUI.eventShow[2].SetActive(true);
@@ -879,7 +879,7 @@ public partial class GameManager : MonoBehaviour {
             yield return new WaitForEndOfFrame();
         }
 
-        if (checkRew) PlaySounds(coinsAudio, fullHideenWordsAudio);
+        if (rewardReady) PlaySounds(coinsAudio, fullHideenWordsAudio);
 
         StartCoroutine(HiddenWordUpdate());
     }
@@ -950,7 +950,7 @@ public partial class GameManager : MonoBehaviour {
         int rewNum2 = GetShareCollectReward(rewNum);
         hiddenWordsPanel.SetMainText2("+" + rewNum2);
 
-        float fillA = (float)hwNumber.a / (float)maxH;
+        float fillA = (float)hwNumber.a / maxH;
 
         hiddenWordsUI.progressSliderUI.value = fillA * 100;
         hiddenWordsPanel.progressUI.fillAmount = fillA;
@@ -1055,7 +1055,7 @@ public partial class GameManager : MonoBehaviour {
             rewNum = 10;
         }
 
-        rewNum = ((int)(rewNum / 5)) * 5;
+        rewNum = (rewNum / 5) * 5;
 
         return rewNum;
     }
@@ -1075,7 +1075,7 @@ public partial class GameManager : MonoBehaviour {
             rewNum = 10;
         }
 
-        rewNum = ((int)(rewNum / 5)) * 5;
+        rewNum = (rewNum / 5) * 5;
 
         return rewNum;
     }
@@ -1083,9 +1083,7 @@ public partial class GameManager : MonoBehaviour {
     public int GetShareCollectReward(int coins)
     {
         // The share bonus is 45% of the reward, at least 7. For example, 25 gives 11.
-        int c = Mathf.Max(7, (int)(coins * 0.45f));
-
-        return c;
+        return Mathf.Max(7, (int)(coins * 0.45f));
     }
 
     void HiddenWordsManager()

@@ -113,14 +113,14 @@ public partial class GameManager : MonoBehaviour
         int maxNormalWordCounter = 0;
         int maxHiddenWordCounter = 0;
 
-        string roDecrypt = GameCenter.TryDecrypt_2V(StartupGame._startupGame.allchapters_split.text);
+        string chaptersJson = GameCenter.TryDecrypt_2V(StartupGame._startupGame.allchapters_split.text);
 
-        chStr roJson = JsonUtility.FromJson<chStr>(roDecrypt);
+        chStr chapterData = JsonUtility.FromJson<chStr>(chaptersJson);
 
-        Debug.Log(roJson.words + " , " + roJson.hideWords);
+        Debug.Log(chapterData.words + " , " + chapterData.hideWords);
 
         // From here on the chapter data decides how many rows are built.
-        maxChapter = roJson.levels.Length;
+        maxChapter = chapterData.levels.Length;
         chapterManager.chapters = new ItemScript[maxChapter];
 
         for (int i = 0; i < maxChapter; i++)
@@ -133,38 +133,38 @@ public partial class GameManager : MonoBehaviour
 
             FixParent(chapterManager.chapters[i].gameObject, chapterManager.content);
             
-            int maxLevel = roJson.levels[i];
+            int maxLevel = chapterData.levels[i];
 
-            int cuLevel = 0;
+            int finishedLevels = 0;
 
             // Chapters before the saved chapter count as fully done, the saved chapter shows its
             // finished levels, and later chapters get -1, which marks them locked.
             if (chNumber == currentChapter)
             {
-                cuLevel = Mathf.Max(0, currentLevel);
+                finishedLevels = Mathf.Max(0, currentLevel);
             }
             if (chNumber > currentChapter)
             {
-                cuLevel = -1;
+                finishedLevels = -1;
             }
             if (chNumber < currentChapter)
             {
-                cuLevel = maxLevel;
+                finishedLevels = maxLevel;
             }
 
             // Running total of levels through this chapter; with chapters of 20 and 25 levels,
             // chapter 2 shows a total of 45 and starts at 45 - 25 = 20.
             currentAllLevel += maxLevel;
 
-            if (cuLevel >= 0)
+            if (finishedLevels >= 0)
             {
                 chapterManager.chapters[i].SetText("فصل " + chNumber + " - تا مرحله " + currentAllLevel);
 
-                // cuLevel equals maxLevel only for finished chapters, so this branch is the one
+                // finishedLevels equals maxLevel only for finished chapters, so this branch is the one
                 // unfinished unlocked chapter, and it records where the scroll stops.
-                if (cuLevel < maxLevel) // < maxLevel
+                if (finishedLevels < maxLevel) // < maxLevel
                 {
-                    chapterManager.chapters[i].SetMainText(cuLevel + 1 + "/" + maxLevel);
+                    chapterManager.chapters[i].SetMainText(finishedLevels + 1 + "/" + maxLevel);
                     currentChapterStop = i;
 
                     chapterManager.chapters[i].orginalUI.sprite = chapterManager.flagOff;
@@ -189,7 +189,7 @@ public partial class GameManager : MonoBehaviour
 
             // The row carries (chapter, finished levels or -1, level count, levels before this
             // chapter); OpenChapter reads it back in this order.
-            chapterManager.chapters[i].advID = new Vector4(chNumber, cuLevel, maxLevel, currentAllLevel - maxLevel);
+            chapterManager.chapters[i].advID = new Vector4(chNumber, finishedLevels, maxLevel, currentAllLevel - maxLevel);
 
             // Builds one row per frame so the loading view keeps drawing during a long list.
             yield return new WaitForEndOfFrame();
@@ -267,15 +267,15 @@ public partial class GameManager : MonoBehaviour
 
             // Global level number: a chapter that starts after 20 levels shows its first row as
             // level 21.
-            int nExtra = startFrom + (i + 1);
+            int globalLevel = startFrom + (i + 1);
 
             chapterManager.levels[i].gameObject.SetActive(true);
-            chapterManager.levels[i].name = "Level_" + nExtra;
-            chapterManager.levels[i].itemID = nExtra;
+            chapterManager.levels[i].name = "Level_" + globalLevel;
+            chapterManager.levels[i].itemID = globalLevel;
 
             FixParent(chapterManager.levels[i].gameObject, chapterManager.levelChapterUI.eventShow[0].transform);
 
-            chapterManager.levels[i].SetText("مرحله " + nExtra);
+            chapterManager.levels[i].SetText("مرحله " + globalLevel);
 
             if (i < currentLevel)
             {
@@ -301,7 +301,7 @@ public partial class GameManager : MonoBehaviour
 
             // Row data is (chapter, 1-based level, level count, global number); StartNewLevel
             // reads it in this order.
-            chapterManager.levels[i].advID = new Vector4(chapterSelected, i + 1, levelLength, nExtra);
+            chapterManager.levels[i].advID = new Vector4(chapterSelected, i + 1, levelLength, globalLevel);
         }
 
         // Scrolls so the next playable level sits two rows down; for index 5 that is 3 * 70 = 210.
@@ -337,10 +337,9 @@ public partial class GameManager : MonoBehaviour
     public store LoadJsonLevels()
     {
         // With no save, the fallback "{ }" leaves every store field at its default.
-        string loadLevles = GameCenter.LoadGame("gjs", "{ }");
-        Debug.Log(loadLevles);
-        store jStore = JsonUtility.FromJson<store>(loadLevles);
-        return jStore;
+        string savedJson = GameCenter.LoadGame("gjs", "{ }");
+        Debug.Log(savedJson);
+        return JsonUtility.FromJson<store>(savedJson);
     }
 
     public void SaveLevels()
@@ -458,14 +457,14 @@ public partial class GameManager : MonoBehaviour
     {
         store jStore = LoadJsonLevels();
 
-        bool repById = GetNewLevels();
+        bool onNewLevel = GetNewLevels();
 
         chapterNumber = jStore.curCh;
         mainLevelNumber = jStore.curLv;
         fakeLevel = jStore.allLv;
         maxCurrentLevel = jStore.lastLv;
 
-        previousLevels = !repById;
+        previousLevels = !onNewLevel;
 
         Debug.Log("fakeLevel: " + fakeLevel + " , maxCurrentLevel: " + maxCurrentLevel);
         Debug.Log("chapterNumber: " + chapterNumber + " , mainLevelNumber: " + mainLevelNumber);
@@ -483,9 +482,9 @@ public partial class GameManager : MonoBehaviour
     public bool GetChapterExist(int chNumber)
     {
         bool exist = false;
-        TextAsset mytxtData = GameCenter.GetAssets(chNumber);
+        TextAsset chapterAsset = GameCenter.GetAssets(chNumber);
 
-        if (mytxtData == null)
+        if (chapterAsset == null)
         {
             exist = false;
         }
@@ -517,39 +516,39 @@ public partial class GameManager : MonoBehaviour
             return;
         }
 
-        AudioSource audioGround = musicManager.GetComponent<AudioSource>();
+        AudioSource musicSource = musicManager.GetComponent<AudioSource>();
 
         if (GameCenter.Audio.musicAudio)
         {
-            if (!audioGround.isPlaying)
+            if (!musicSource.isPlaying)
             {
                 musicManager.GetComponent<AudioScript>().PlaySetupAudio();
             }
         }
         else
         {
-            audioGround.Stop();
+            musicSource.Stop();
         }
 
         // The startup call passes force so the values just read from prefs are not written back.
         if (!force)
         {
-            int shows = 1;
+            int enabledFlag = 1;
 
             if (!GameCenter.Audio.gameAudio)
             {
-                shows = 0;
+                enabledFlag = 0;
             }
 
-            PlayerPrefs.SetInt("sfxc", shows);
+            PlayerPrefs.SetInt("sfxc", enabledFlag);
 
-            shows = 1;
+            enabledFlag = 1;
             if (!GameCenter.Audio.musicAudio)
             {
-                shows = 0;
+                enabledFlag = 0;
             }
 
-            PlayerPrefs.SetInt("musc", shows);
+            PlayerPrefs.SetInt("musc", enabledFlag);
         }
 
         // The listener pauses only when both sound and music are off; one toggle alone leaves it
@@ -569,9 +568,9 @@ public partial class GameManager : MonoBehaviour
     public void LoadAudioStore()
     {
         // A missing key reads as 1, so sound and music start on for new installs.
-        int shows = PlayerPrefs.GetInt("sfxc", 1);
+        int enabledFlag = PlayerPrefs.GetInt("sfxc", 1);
 
-        if (shows == 0)
+        if (enabledFlag == 0)
         {
             GameCenter.Audio.gameAudio = false;
         }
@@ -580,9 +579,9 @@ public partial class GameManager : MonoBehaviour
             GameCenter.Audio.gameAudio = true;
         }
 
-        shows = PlayerPrefs.GetInt("musc", 1);
+        enabledFlag = PlayerPrefs.GetInt("musc", 1);
 
-        if (shows == 0)
+        if (enabledFlag == 0)
         {
             GameCenter.Audio.musicAudio = false;
         }
@@ -620,12 +619,12 @@ public partial class GameManager : MonoBehaviour
             appVersion = "[GooglePlay] " + Application.version;
         }
 
-        int dbc = PlayerPrefs.GetInt("dbc", 0);
+        int dayCount = PlayerPrefs.GetInt("dbc", 0);
 
         // The email body carries the device id, global level and day count, which support replies
         // depend on.
-        string nameSubject = "DEVICE: " + SystemInfo.deviceUniqueIdentifier + "\nLevel: " + fakeLevel + " Days: " + dbc + "\n\n";
-        string appEmail = "mailto:support@mail.example?subject=Fandoogh Game " + appVersion + "&body=" + nameSubject;
+        string emailBody = "DEVICE: " + SystemInfo.deviceUniqueIdentifier + "\nLevel: " + fakeLevel + " Days: " + dayCount + "\n\n";
+        string appEmail = "mailto:support@mail.example?subject=Fandoogh Game " + appVersion + "&body=" + emailBody;
 
         Application.OpenURL(appEmail);
     }
@@ -1206,9 +1205,9 @@ public partial class GameManager : MonoBehaviour
             // A "tut" value of 19 becomes 33 once the player reaches 33 levels.
             if (nStore.allLv >= 33)
             {
-                int test = PlayerPrefs.GetInt("tut", 0);
+                int savedTut = PlayerPrefs.GetInt("tut", 0);
 
-                if (test == 19)
+                if (savedTut == 19)
                 {
                     PlayerPrefs.SetInt("tut", 33);
                 }

@@ -231,10 +231,9 @@ public partial class GameManager : MonoBehaviour
         }
     }
 
-    char[] GetTotalStringWords(string strT)
+    char[] GetTotalStringWords(string text)
     {
-        char[] strArray = strT.ToCharArray();
-        return strArray;
+        return text.ToCharArray();
     }
 
     /// <summary>
@@ -242,22 +241,22 @@ public partial class GameManager : MonoBehaviour
     /// are cut from the end. For example, "abcdef" with step 1 gives "abcd", and step 3 gives the
     /// whole string. The string needs at least 3 - step characters, or Substring throws.
     /// </summary>
-    string GetchallengeTimerWords(string strT, int step)
+    string GetchallengeTimerWords(string word, int step)
     {
         step = Mathf.Clamp(step, 1, 3);
-        strT = strT.Substring(0, strT.Length - (3 - step));
-        return strT;
+        word = word.Substring(0, word.Length - (3 - step));
+        return word;
     }
 
     /// <summary>
     /// Returns exactly the tail that GetchallengeTimerWords cuts off, so joining the two rebuilds
     /// the full word. For example, "abcdef" with step 1 gives "ef".
     /// </summary>
-    string GetchallengeTimerEndWords(string strT, int step)
+    string GetchallengeTimerEndWords(string word, int step)
     {
         step = Mathf.Clamp(step, 1, 3);
-        strT = strT.Substring(strT.Length - (3 - step));
-        return strT;
+        word = word.Substring(word.Length - (3 - step));
+        return word;
     }
 
     string GetMainOrginalWord()
@@ -317,30 +316,30 @@ public partial class GameManager : MonoBehaviour
             fakeWordText = mainWordText;
         }
 
-        char[] strNew = GetTotalStringWords(fakeWordText);
+        char[] letters = GetTotalStringWords(fakeWordText);
 
         int len = fakeWordText.Length;
 
         // Letters are spaced evenly around 360 degrees. Six or fewer letters (60 degrees or more
         // each) keep the default radius of 120 and the current parent scale.
-        float maxRot = (360.0f / len);
+        float angleStep = (360.0f / len);
         int maxRadios = 120;
-        if (maxRot < 60)
+        if (angleStep < 60)
         {
-            int abc = 0;
-            float scf = 0.35f;
-            if (len > 11) abc = 60;
+            int radiusOffset = 0;
+            float baseScale = 0.35f;
+            if (len > 11) radiusOffset = 60;
             if (len > 6 && len < 10)
             {
-                abc = -25;
-                scf = 0.30f;
+                radiusOffset = -25;
+                baseScale = 0.30f;
             }
-            // Worked example: 8 letters gives 45 degrees, abc -25 and scf 0.30. That makes a
+            // Worked example: 8 letters gives 45 degrees, radiusOffset -25 and baseScale 0.30. That makes a
             // radius of 150 + 15 + 8 - 25 = 148 and a scale of 0.30 + 45/100 = 0.75. With 12
-            // letters: 30 degrees, abc 60, a radius of 150 + 30 + 12 + 60 = 252, and a scale of
-            // 0.35 + (30 - 10)/100 = 0.55. Lengths 10 and 11 use abc 0.
-            maxRadios = 150 + Mathf.Abs((int)maxRot - 60) + len + abc;
-            circleWordParent.localScale = new Vector3(scf + (maxRot - Mathf.Max(0, abc / 6)) / 100.0f, scf + (maxRot - Mathf.Max(0, abc / 6)) / 100.0f, 1);
+            // letters: 30 degrees, radiusOffset 60, a radius of 150 + 30 + 12 + 60 = 252, and a scale of
+            // 0.35 + (30 - 10)/100 = 0.55. Lengths 10 and 11 use radiusOffset 0.
+            maxRadios = 150 + Mathf.Abs((int)angleStep - 60) + len + radiusOffset;
+            circleWordParent.localScale = new Vector3(baseScale + (angleStep - Mathf.Max(0, radiusOffset / 6)) / 100.0f, baseScale + (angleStep - Mathf.Max(0, radiusOffset / 6)) / 100.0f, 1);
         }
 
         // The array is reused when it already exists, so existing buttons are updated in place and
@@ -354,24 +353,24 @@ public partial class GameManager : MonoBehaviour
         {
             // circleWordScript is the template. Its angle, radius and letter are set before
             // cloning so a new clone starts with them.
-            circleWordScript.cardRotate = maxRot * i;
+            circleWordScript.cardRotate = angleStep * i;
             circleWordScript.wordRadios = maxRadios;
             if (restartCircleWords)
             {
                 circleWords[i].RefreshButton();
             }
-            circleWordScript.SetWord(strNew[i].ToString());
+            circleWordScript.SetWord(letters[i].ToString());
 
             GameObject circleWordClone = null;
             if (circleWords[i] == null)
             {
-                circleWordClone = Instantiate(circleWordScript.gameObject) as GameObject;
+                circleWordClone = Instantiate(circleWordScript.gameObject);
             }
             else
             {
                 circleWords[i].cardRotate = circleWordScript.cardRotate;
                 circleWords[i].wordRadios = circleWordScript.wordRadios;
-                circleWords[i].SetWord(strNew[i].ToString());
+                circleWords[i].SetWord(letters[i].ToString());
                 circleWordClone = circleWords[i].gameObject;
             }
             
@@ -395,7 +394,7 @@ public partial class GameManager : MonoBehaviour
     /// </summary>
     public IEnumerator CircleWordBuilder_Fast(string fakeWordText)
     {
-        char[] strNew = GetTotalStringWords(fakeWordText);
+        char[] letters = GetTotalStringWords(fakeWordText);
 
         int len = fakeWordText.Length;
 
@@ -407,7 +406,7 @@ public partial class GameManager : MonoBehaviour
         for (int i = 0; i < len; i++)
         {
             circleWords[i].RefreshButton();
-            circleWords[i].SetWord(strNew[i].ToString());
+            circleWords[i].SetWord(letters[i].ToString());
             yield return new WaitForSeconds(0.06f);
         }
         yield return new WaitForSeconds(0.375f);
@@ -471,8 +470,7 @@ public partial class GameManager : MonoBehaviour
             startClickToWords = true;
             RaycastHit hit;
             Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
-            var hitSphere = Physics.Raycast(ray, out hit, 60f, circleLayer);
-            if (hitSphere)
+            if (Physics.Raycast(ray, out hit, 60f, circleLayer))
             {
                 if (hit.collider.tag == "Words")
                 {
@@ -616,13 +614,13 @@ public partial class GameManager : MonoBehaviour
                 // matched and nothing was rejected.
                 if ((!GameCenter.challengeTimer && !match) && (!submitReject && !checkExistWord))
                 {
-                    bool checkExit = CheckingHiddenWords(mainWriteText);
-                    bool inRespectWord = true;
-                    Debug.Log(checkExit + " , " + mainWriteText);
-                    if (checkExit)
+                    bool isHidden = CheckingHiddenWords(mainWriteText);
+                    bool alreadyUsed = true;
+                    Debug.Log(isHidden + " , " + mainWriteText);
+                    if (isHidden)
                     {
-                        inRespectWord = GetUsingHiddenWords(mainWriteText);
-                        if (!inRespectWord)
+                        alreadyUsed = GetUsingHiddenWords(mainWriteText);
+                        if (!alreadyUsed)
                         {
                             string getWord = mainWriteText;
                             getWord = getWord.Replace("آ", "ا");
@@ -738,8 +736,7 @@ public partial class GameManager : MonoBehaviour
                     // Reject Writing
                     if (mainWriteText.Length > 1)
                     {
-                        AudioSource asu = GetAudioSource();
-                        PlaySounds(asu, faliedSelectAudio);
+                        PlaySounds(GetAudioSource(), faliedSelectAudio);
                     }
                 }
             }
@@ -753,8 +750,7 @@ public partial class GameManager : MonoBehaviour
             {
                 if (circleWordSelect[i])
                 {
-                    var hw = circleWordSelect[i].GetComponent<CircleWordScript>();
-                    hw.UnselectButton(false);
+                    circleWordSelect[i].GetComponent<CircleWordScript>().UnselectButton(false);
                 }
                 circleWordSelect[i] = null;
             }
@@ -799,8 +795,7 @@ public partial class GameManager : MonoBehaviour
         }
 
         rearrangeCircleWord = true;
-        ConsoleApplication.Program cnp = new ConsoleApplication.Program();
-        tempText = cnp.RandomStringMain(tempText);
+        tempText = new ConsoleApplication.Program().RandomStringMain(tempText);
 
         if (GameCenter.challengeTimer)
         {
@@ -825,8 +820,8 @@ public partial class GameManager : MonoBehaviour
     void LoadNormalWordsFinding()
     {
         if (GameCenter.challengeTimer) return;
-        int checkCurrent = UnityEngine.PlayerPrefs.GetInt("fnwp", 0);
-        if (checkCurrent != fakeLevel)
+        int savedLevel = UnityEngine.PlayerPrefs.GetInt("fnwp", 0);
+        if (savedLevel != fakeLevel)
         {
             UnityEngine.PlayerPrefs.DeleteKey("fnw" + fakeLevel);
         }
@@ -848,12 +843,12 @@ public partial class GameManager : MonoBehaviour
         string json_hw = JsonUtility.ToJson(new HiddenWord { hw = normalWordAdd.ToArray() });
         if (GameCenter.challengeTimer) return;
         GameCenter.SaveGame("fnw" + fakeLevel, json_hw);
-        int check = UnityEngine.PlayerPrefs.GetInt("fnwp", 0);
+        int savedLevel = UnityEngine.PlayerPrefs.GetInt("fnwp", 0);
         // Saving for a new level deletes the previous level's list, so only one list is kept at a
         // time.
-        if (check != fakeLevel)
+        if (savedLevel != fakeLevel)
         {
-            GameCenter.DeleteKey("fnw" + check);
+            GameCenter.DeleteKey("fnw" + savedLevel);
         }
         PlayerPrefs.SetInt("fnwp", fakeLevel);
         Debug.Log(json_hw);
@@ -904,9 +899,9 @@ public partial class GameManager : MonoBehaviour
         startStepAlarm.SetText(text);
     }
 
-    void WriteWordUpdate(string strTx)
+    void WriteWordUpdate(string letter)
     {
-        mainWriteText += strTx;
+        mainWriteText += letter;
         WriteWordText.text = mainWriteText;
         WriteWordRoot.SetActive(true);
     }

@@ -281,7 +281,6 @@ public partial class GameManager : MonoBehaviour {
 	private ItemScript all_offer_win;
 
 	private static Func<string, char, string> cv;
-	/*---------------------|OK|*/
 	void Awake() {
 		// Copied before anything else in Awake runs, so later calls into GameCenter see the lock
 		// value assigned on the mpc component.
@@ -295,20 +294,20 @@ public partial class GameManager : MonoBehaviour {
 		// The purchase object is looked up by name so that only one copy exists; a fresh instance
 		// is renamed to the prefab name so the next scene load finds it instead of cloning
 		// another.
-		GameObject __x = GameObject.Find("_InAppPurchase");
-		if (__x == null) {
-			__x = Instantiate(_inAppPurchase) as GameObject;
-			__x.name = _inAppPurchase.name;
-			_inAppPurchase = __x;
+		GameObject purchaseObject = GameObject.Find("_InAppPurchase");
+		if (purchaseObject == null) {
+			purchaseObject = Instantiate(_inAppPurchase);
+			purchaseObject.name = _inAppPurchase.name;
+			_inAppPurchase = purchaseObject;
 		} else {
-			_inAppPurchase = __x;
+			_inAppPurchase = purchaseObject;
 		}
 
 		// Banners stay closed until the player's total level count reaches startupNewBanner; for
 		// example, with a threshold of 10, a player on level 9 sees none.
 		if (MobileAds.mobile_ads) {
-			store s1 = LoadJsonLevels();
-			if (s1.allLv < startupNewBanner) {
+			store levelStore = LoadJsonLevels();
+			if (levelStore.allLv < startupNewBanner) {
 				MobileAds.mobile_ads.onCloseBanners = true;
 			} else {
 				MobileAds.mobile_ads.onCloseBanners = false;
@@ -329,8 +328,8 @@ public partial class GameManager : MonoBehaviour {
 			// In a challenge, fakeLevel holds the player's overall level, while chapterNumber and
 			// levelNumber come from the stored challenge record loaded next.
 			if (GameCenter.challengeTimer) {
-				store s2 = LoadJsonLevels();
-				fakeLevel = s2.allLv;
+				store levelStore = LoadJsonLevels();
+				fakeLevel = levelStore.allLv;
 
 				cht_store = new chstore();
 				LoadChallengeData();
@@ -343,13 +342,13 @@ public partial class GameManager : MonoBehaviour {
  			// the level has no hidden word), then loaded again, so the in-memory copy matches the
  			// saved record.
  			if (GameCenter.challengeTimer) {
-				int __cv = 0;
+				int hiddenWordCount = 0;
 				// hiddenWordCompleted is only sized to match when the level has a hidden word;
 				// without one the count passed on stays zero.
 				if (chapterWords.levels[levelNumber - 1].hiddenWord != null) {
-					__cv = hiddenWordCompleted.Length;
+					hiddenWordCount = hiddenWordCompleted.Length;
 				}
-				cht_store.SpecialSetup(__cv);
+				cht_store.SpecialSetup(hiddenWordCount);
                 LoadChallengeData();
 			}
 			// The short delay lets the coroutines and setup started in Start run first.
@@ -370,13 +369,13 @@ public partial class GameManager : MonoBehaviour {
 
 		// The music object is kept as a single named instance, the same way as the purchase
 		// object, so music is not duplicated across scene loads.
-		GameObject _music = GameObject.Find("__MusicManager");
-		if (_music == null) {
-			_music = Instantiate(musicManager) as GameObject;
-			_music.name = musicManager.name;
-			musicManager = _music;
+		GameObject musicObject = GameObject.Find("__MusicManager");
+		if (musicObject == null) {
+			musicObject = Instantiate(musicManager);
+			musicObject.name = musicManager.name;
+			musicManager = musicObject;
 		} else {
-			musicManager = _music;
+			musicManager = musicObject;
 		}
 
 		LoadAudioStore();
@@ -385,22 +384,22 @@ public partial class GameManager : MonoBehaviour {
 			// checkigVersion is reused once set, so the month text is worked out at most once per
 			// run. In the editor the current Persian month is written to the resource file that
 			// builds read back.
-			string x = checkigVersion;
-			if (x == string.Empty) {
+			string monthText = checkigVersion;
+			if (monthText == string.Empty) {
 				if (Application.isEditor) {
 					string pathMonth = Application.dataPath + "/Resources/MonthDate.txt";
-					x = PersianDateTime.Now.ToString("MMMM yyyy");
-					File.WriteAllText(pathMonth, x);
+					monthText = PersianDateTime.Now.ToString("MMMM yyyy");
+					File.WriteAllText(pathMonth, monthText);
 				} else {
-					TextAsset daterxt = GameCenter.GetRoots("MonthDate");
-					if (daterxt != null) {
-						x = daterxt.text;
+					TextAsset monthAsset = GameCenter.GetRoots("MonthDate");
+					if (monthAsset != null) {
+						monthText = monthAsset.text;
 					}
 				}
 			}
 
-			checkigVersion = x;
-			lastVersionText.text = "Version " + Application.version + "\n" + x;
+			checkigVersion = monthText;
+			lastVersionText.text = "Version " + Application.version + "\n" + monthText;
 		}
 
 		if (televisionButton) {
@@ -432,11 +431,11 @@ public partial class GameManager : MonoBehaviour {
 	void Start() {
 		// The first launch is marked by the missing "inDate" key; only then is the startup reward
 		// code saved, so it is written once per install.
-		string sr_start = GameCenter.LoadGame("inDate", string.Empty);
-		if (string.IsNullOrEmpty(sr_start)) {
+		string installDate = GameCenter.LoadGame("inDate", string.Empty);
+		if (string.IsNullOrEmpty(installDate)) {
 			if (StartupGame._startupGame) {
-				rewUp rp = StartupGame._startupGame.updateReward;
-				GameCenter.SaveGame("pdfrSu", rp.code);
+				rewUp reward = StartupGame._startupGame.updateReward;
+				GameCenter.SaveGame("pdfrSu", reward.code);
 			}
 			GameCenter.SaveGame("inDate", DateTime.Now.ToString());
 		}
@@ -457,9 +456,9 @@ public partial class GameManager : MonoBehaviour {
 			DisplayFindingWords();
 			StartCoroutine(GuessWordEffect());
 			if (!GameCenter.challengeTimer) {
-				store s1 = LoadJsonLevels();
-				GameCenter.SendTag("Chapter", s1.lastCh);
-				GameCenter.SendTag("Level", s1.lastLv);
+				store levelStore = LoadJsonLevels();
+				GameCenter.SendTag("Chapter", levelStore.lastCh);
+				GameCenter.SendTag("Level", levelStore.lastLv);
 				GameCenter.SendTag("CurrentLevel", fakeLevel);
 
 				send_chappter_detail();
@@ -473,8 +472,8 @@ public partial class GameManager : MonoBehaviour {
 			if (displayChapters) {
 				Invoke("ChapterManager", 0.15f);
 			}
-			store s1 = LoadJsonLevels();
-			fakeLevel = s1.allLv;
+			store levelStore = LoadJsonLevels();
+			fakeLevel = levelStore.allLv;
 			StartCoroutine(DailyBonusStartup());
 			if (newLevelInWay) {
 				newLevelInWay = false;
@@ -746,15 +745,15 @@ public partial class GameManager : MonoBehaviour {
 	}
 
 	public AudioSource GetAudioSource() {
-		AudioSource __audio = null;
+		AudioSource idleSource = null;
 		// The last idle source in the array is returned. If every source is playing, the result is
 		// null.
 		for (int i = 0; i < autoSelectSource.Length; i++) {
 			if (!autoSelectSource[i].isPlaying) {
-				__audio = autoSelectSource[i];
+				idleSource = autoSelectSource[i];
 			}
 		}
-		return __audio;
+		return idleSource;
 	}
 
 	private void OnApplicationPause(bool pauseStatus) {
@@ -775,10 +774,9 @@ public partial class GameManager : MonoBehaviour {
 			timer_ad = Time.unscaledTime;
 
 			if (InAppScript._inapp.openPortPurchase == false) {
-				int adco = 1;
 				// Adding fu_admax + 10 always reaches the threshold, so a long absence shows an ad
 				// right away unless a purchase screen caused the pause.
-				FullscreenBannerAdUpdate(fu_admax + 10, adco);
+				FullscreenBannerAdUpdate(fu_admax + 10, 1);
 			}
 			// Reset each time so a purchase flow only suppresses one resume ad.
 			InAppScript._inapp.openPortPurchase = false;
@@ -868,9 +866,9 @@ public partial class GameManager : MonoBehaviour {
 	}
 
 	public void CoinsUpdate() {
-		int __cx = GameCenter.w_coins;
-		coinsNumberText.text = __cx.ToString();
-		gameShopPanel.SetText(__cx.ToString());
+		int coins = GameCenter.w_coins;
+		coinsNumberText.text = coins.ToString();
+		gameShopPanel.SetText(coins.ToString());
 	}
 
 	private int getRand(string wordCx) {
@@ -918,10 +916,10 @@ public partial class GameManager : MonoBehaviour {
 
 	public void LoadChallengeData() {
 		// When nothing is saved, an empty JSON object gives a chstore with default fields.
-		string st1 = GameCenter.LoadGame("cht_name", "{ }");
-		Debug.Log("Load Challenge: " + st1);
+		string json = GameCenter.LoadGame("cht_name", "{ }");
+		Debug.Log("Load Challenge: " + json);
 
-		cht_store = JsonUtility.FromJson<chstore> (st1);
+		cht_store = JsonUtility.FromJson<chstore> (json);
 		// The top-level fields are the saved copy and mst is the working copy; loading copies
 		// saved into working, and saving copies it back. The two methods must list the same
 		// fields.
