@@ -9,10 +9,10 @@ public class FastStartScript : MonoBehaviour
 	void Start()
 	{
 		GameCenter.SetupEncryptValue();
-		var hstut = PlayerPrefs.GetInt("tut", 0);
+		var tutorialStep = PlayerPrefs.GetInt("tut", 0);
 		// "tut" reads 0 when never saved, so a first launch opens fastLevelLoadID. Otherwise the
 		// next build index opens.
-		if(hstut == 0)
+		if(tutorialStep == 0)
 		{
 			SceneManager.LoadSceneAsync(fastLevelLoadID);
 		}

@@ -27,16 +27,16 @@ using System.Collections.Generic;
             DontDestroyOnLoad(gameObject);
             try
             {
-                string mesaj = "🔍 چند روزه نیستی، بریم تو بازی؟";
+                string message = "🔍 چند روزه نیستی، بریم تو بازی؟";
                 // Picks one of the two reminder texts with even odds.
                 if (UnityEngine.Random.Range(0, 1000) >= 500)
                 {
-                    mesaj = "🎁 چند روزه نیستی، بریم جایزه امروز رو بگیریم؟";
+                    message = "🎁 چند روزه نیستی، بریم جایزه امروز رو بگیریم؟";
                 }
 				// Cancelling id 2 first means each launch replaces the pending reminder rather
 				// than adding another. 518400000 is six times the 86400000 used for id 1.
 				LocalNotification.CancelNotification(2);
-				LocalNotification.SendNotification(2, 518400000, null, mesaj, new Color32(0xff, 0x44, 0x44, 255), true, false, true, null, "noti_a", "default");
+				LocalNotification.SendNotification(2, 518400000, null, message, new Color32(0xff, 0x44, 0x44, 255), true, false, true, null, "noti_a", "default");
             }
             catch
             {
@@ -56,11 +56,11 @@ using System.Collections.Generic;
             // and the size is kept.
             for (int i = 0; i < 20; i++)
             {
-                float val = 1 + 0.1f * i;
-                if ((float)newHeight / val <= 1280f)
+                float divisor = 1 + 0.1f * i;
+                if ((float)newHeight / divisor <= 1280f)
                 {
-                    newWidth = (int)((float)newWidth / val);
-                    newHeight = (int)((float)newHeight / val);
+                    newWidth = (int)((float)newWidth / divisor);
+                    newHeight = (int)((float)newHeight / divisor);
                     break;
                 }
             }

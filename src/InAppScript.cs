@@ -109,11 +109,11 @@ public class InAppScript : MonoBehaviour
 
 	public bool GetAInternetAccess(){
 
-		bool have_in = false;
+		bool hasInternet = false;
 		if(Application.internetReachability != NetworkReachability.NotReachable){
-			have_in = true;
+			hasInternet = true;
 		}
-		return have_in;
+		return hasInternet;
 	}
 
 	public void InAppPurchaseLaunch(int id)
@@ -853,27 +853,27 @@ public class InAppScript : MonoBehaviour
 
 	public IEnumerator send_billing_support(){
 
-		int getOnce = PlayerPrefs.GetInt("packx",0);
+		int alreadySent = PlayerPrefs.GetInt("packx",0);
 
-		if(getOnce == 1){
+		if(alreadySent == 1){
 			yield break;
 		}
 
 		yield return new WaitForEndOfFrame();
-		bool inSupport = _inapp.bazaarBillingSupport();
-		GameCenter.OnSendAnalyticsEvent("Markets_"+GameCenter.market_name, "Bazaar: "+inSupport.ToString(), null, -1);
+		bool installed = _inapp.bazaarBillingSupport();
+		GameCenter.OnSendAnalyticsEvent("Markets_"+GameCenter.market_name, "Bazaar: "+installed.ToString(), null, -1);
 		
 		yield return new WaitForEndOfFrame();
 		yield return new WaitForSeconds(0.5f);
 
-		inSupport = _inapp.amirzaInAppInstalled();
-		GameCenter.OnSendAnalyticsEvent("Markets_"+GameCenter.market_name, "Amirza: "+inSupport.ToString(), null, -1);
+		installed = _inapp.amirzaInAppInstalled();
+		GameCenter.OnSendAnalyticsEvent("Markets_"+GameCenter.market_name, "Amirza: "+installed.ToString(), null, -1);
 
 		yield return new WaitForEndOfFrame();
 		yield return new WaitForSeconds(0.5f);
 		
-		inSupport = _inapp.kalamInAppInstalled();
-		GameCenter.OnSendAnalyticsEvent("Markets_"+GameCenter.market_name, "Kalamatic: "+inSupport.ToString(), null, -1);
+		installed = _inapp.kalamInAppInstalled();
+		GameCenter.OnSendAnalyticsEvent("Markets_"+GameCenter.market_name, "Kalamatic: "+installed.ToString(), null, -1);
 
 		PlayerPrefs.SetInt("packx",1);
 	}
@@ -914,8 +914,8 @@ public class InAppScript : MonoBehaviour
 	}
 	
 	private void SetupToast(){
-		AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-		currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity");
+		AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+		currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 		context = currentActivity.Call<AndroidJavaObject>("getApplicationContext");
 	}
 	

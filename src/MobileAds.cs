@@ -165,13 +165,13 @@ public class MobileAds : MonoBehaviour
 
     IEnumerator CheckingForVideoAds()
     {
-        bool videoAvix = false;
+        bool videoAvailable = false;
 
-        int timeEnd = 30;
+        int retrySeconds = 30;
 
         yield return new WaitForSeconds(6);
 
-        while (!videoAvix)
+        while (!videoAvailable)
         {
             try
             {
@@ -183,7 +183,7 @@ public class MobileAds : MonoBehaviour
 
             }
 
-            yield return new WaitForSeconds(timeEnd);
+            yield return new WaitForSeconds(retrySeconds);
         }
     }
 
@@ -239,10 +239,10 @@ public class MobileAds : MonoBehaviour
         BuildBanner();
         yield return new WaitForEndOfFrame();
 
-        bool act = false;
+        bool done = false;
         bool inGame = false;
 
-        while (!act)
+        while (!done)
         {
             // The launcher scene has no GameManager: wait for the first game scene.
             while (!GameManager._interface) yield return null;
@@ -273,15 +273,15 @@ public class MobileAds : MonoBehaviour
             {
                 if (!GameManager._interface.mainMenu)
                 {
-                    bool con_now = true;
+                    bool waitPauseTimer = true;
 
                     if (GameManager._interface)
                         if (GameManager._interface.completedLevelNow)
                         {
-                            con_now = false;
+                            waitPauseTimer = false;
                         }
 
-                    if (con_now)
+                    if (waitPauseTimer)
                     {
                         yield return new WaitForSeconds(newNativeAdsTime_b);
                     }
@@ -296,28 +296,28 @@ public class MobileAds : MonoBehaviour
     {
         get
         {
-            int actTest = 0;
-            bool method = false;
+            int roll = 0;
+            bool showBanner = false;
 
             if (evrevio_banner_ads > 0)
             {
-                int numberTest = 1000;
-                actTest = UnityEngine.Random.Range(0, numberTest);
+                int rollRange = 1000;
+                roll = UnityEngine.Random.Range(0, rollRange);
 
-                int checkNumber = numberTest / (100 / evrevio_banner_ads);
+                int hitWidth = rollRange / (100 / evrevio_banner_ads);
 
-                Vector2 actEvent = new Vector2((numberTest / 2) - (checkNumber / 2), (numberTest / 2) + (checkNumber / 2));
+                Vector2 hitWindow = new Vector2((rollRange / 2) - (hitWidth / 2), (rollRange / 2) + (hitWidth / 2));
 
-                Debug.Log(actTest + " , " + actEvent);
+                Debug.Log(roll + " , " + hitWindow);
 
-                if (actTest >= actEvent.x)
-                    if (actTest <= actEvent.y)
+                if (roll >= hitWindow.x)
+                    if (roll <= hitWindow.y)
                     {
-                        method = true;
+                        showBanner = true;
                     }
             }
 
-            return method;
+            return showBanner;
         }
     }
 
@@ -352,48 +352,46 @@ public class MobileAds : MonoBehaviour
 
     public bool VideoPauseByTime()
     {
-        bool vpt = true;
-        var first_timer = Time.unscaledTime;
+        bool paused = true;
+        var now = Time.unscaledTime;
 
-        if (first_timer - video_timer >= video_max_timer)
+        if (now - video_timer >= video_max_timer)
         {
-            vpt = false;
+            paused = false;
         }
 
         if (video_max_timer <= 0)
         {
-            vpt = false;
+            paused = false;
         }
 
-        return vpt;
+        return paused;
     }
 
     public bool GetVideoPlayTime()
     {
-        bool method = true;
-        int act_video = PlayerPrefs.GetInt("dvt", 0);
+        bool canPlay = true;
+        int playedCount = PlayerPrefs.GetInt("dvt", 0);
 
-        int maxAd = GameCenter.max_video_ads;
-
-        if (maxAd <= 0)
+        if (GameCenter.max_video_ads <= 0)
         {
             return false;
         }
 
-        if (act_video >= GameCenter.max_video_ads)
+        if (playedCount >= GameCenter.max_video_ads)
         {
-            method = false;
+            canPlay = false;
         }
 
-        return method;
+        return canPlay;
     }
 
     public void SetVideoPlayTime()
     {
-        int act_video = PlayerPrefs.GetInt("dvt", 0);
-        act_video++;
+        int playedCount = PlayerPrefs.GetInt("dvt", 0);
+        playedCount++;
 
-        PlayerPrefs.SetInt("dvt", act_video);
+        PlayerPrefs.SetInt("dvt", playedCount);
 
         video_timer = Time.unscaledTime;
     }
@@ -730,7 +728,7 @@ public class MobileAds : MonoBehaviour
 
         RefreshItemsVideo();
 
-        int get_map = mode_play;
+        int playedMode = mode_play;
 
         if (mode_play == 1)
         {
@@ -752,21 +750,21 @@ public class MobileAds : MonoBehaviour
 
         mode_play = -1;
 
-        int actShow = PlayerPrefs.GetInt("vads", 0);
-        actShow += 1;
-        PlayerPrefs.SetInt("vads", actShow);
+        int videoAdsCount = PlayerPrefs.GetInt("vads", 0);
+        videoAdsCount += 1;
+        PlayerPrefs.SetInt("vads", videoAdsCount);
 
-        GameCenter.SendTag("VideoAds", actShow);
+        GameCenter.SendTag("VideoAds", videoAdsCount);
 
-        GameManager._interface.send_videoad_detail(get_map);
+        GameManager._interface.send_videoad_detail(playedMode);
     }
 
     void Update()
     {
         if (Input.GetKeyDown(KeyCode.Q))
         {
-            int actTest = UnityEngine.Random.Range(0, 3999);
-            Debug.Log(actTest + " , " + Mathf.FloorToInt(actTest / 1000f));
+            int roll = UnityEngine.Random.Range(0, 3999);
+            Debug.Log(roll + " , " + Mathf.FloorToInt(roll / 1000f));
         }
     }
 
@@ -904,7 +902,7 @@ public class MobileAds : MonoBehaviour
 
         yield return new WaitForEndOfFrame();
 
-        var verx = "Version " + Application.version;
+        var versionText = "Version " + Application.version;
 
         string main_file = string.Empty;
 
@@ -914,7 +912,7 @@ public class MobileAds : MonoBehaviour
         if (GameManager._interface)
         { GameManager._interface.newUpdateButton.SetActive(false); }
 
-        if (verx != main_message.new_message.last_version)
+        if (versionText != main_message.new_message.last_version)
         {
             message_ok = main_message.old_message;
 
@@ -1182,7 +1180,7 @@ public class MobileAds : MonoBehaviour
 
     public bool GetCompareDate(string old_date)
     {
-        bool method = false;
+        bool isPast = false;
         var new_date = DateTime.Now;
 
         string act_old = old_date;
@@ -1194,10 +1192,10 @@ public class MobileAds : MonoBehaviour
 
         if (actCompare > 0)
         {
-            method = true;
+            isPast = true;
         }
 
-        return method;
+        return isPast;
     }
 
     void PackageInstalled()

@@ -7,8 +7,7 @@ namespace UPersian.Utils
 	{
 		public static string RtlFix(this string str)
 		{
-			str = ArabicSupport.ArabicFixer.Fix(str, true, false);
-			return str;
+			return ArabicSupport.ArabicFixer.Fix(str, true, false);
 		}
 
 		public static bool IsRtl(this string str)
