@@ -16,9 +16,9 @@ public class CircleWordScript : MonoBehaviour
 	public bool selectWord;
 	public AudioClip startupAudio,selectAudio,unSelectAudio;
 	static float pitchAudio=0,pitchEffect;
-	private RectTransform wRe;
-	bool fl;
-	float wLerp;
+	private RectTransform wordRect;
+	bool slideDone;
+	float slideOffset;
 	void Start()
 	{
 		// pitchAudio is static, so it keeps the pitch of the first button that starts. pitchEffect
@@ -33,28 +33,28 @@ public class CircleWordScript : MonoBehaviour
 	void OnEnable()
 	{
 		mainWord.vecTarget.z = UnityEngine.Random.Range(-15f, 15f);
-		wRe = mainWord.gameObject.GetComponent<RectTransform>();
-		wRe.anchoredPosition = new Vector2(0, 0);
+		wordRect = mainWord.gameObject.GetComponent<RectTransform>();
+		wordRect.anchoredPosition = new Vector2(0, 0);
 		transform.eulerAngles = new Vector3(0, 0, cardRotate);
 	}
 	void Update()
 	{
-		if (fl)
+		if (slideDone)
 		{
 			return;
 		}
 		// Slides the word out at 450 units per second. With wordRadios 100 it arrives in about
 		// 0.22 s, then snaps to wordRadios and moves lightRoot with it.
-		wLerp += 450 * Time.smoothDeltaTime;
-		if (wLerp >= wordRadios)
+		slideOffset += 450 * Time.smoothDeltaTime;
+		if (slideOffset >= wordRadios)
 		{
-			fl = true;
-			wRe.anchoredPosition = new Vector2(0, wordRadios);
+			slideDone = true;
+			wordRect.anchoredPosition = new Vector2(0, wordRadios);
 			lightRoot.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, wordRadios);
 		}
 		else
 		{
-			wRe.anchoredPosition = new Vector2(0, wLerp);
+			wordRect.anchoredPosition = new Vector2(0, slideOffset);
 		}
 	}
 	public void SetWord(string wordStr)
@@ -119,10 +119,10 @@ public class CircleWordScript : MonoBehaviour
 		selectButton.enabled = false;
 		selectButton.enabled = true;
 		selectButton.Play("ButtonCircle", 0, 0);
-		// Clearing fl and wLerp lets Update replay the slide, and OnEnable picks a new random
+		// Clearing slideDone and slideOffset lets Update replay the slide, and OnEnable picks a new random
 		// tilt.
-		fl = false;
-		wLerp = 0;
+		slideDone = false;
+		slideOffset = 0;
 		OnEnable();
 	}
 }

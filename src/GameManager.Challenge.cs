@@ -5,7 +5,7 @@ public partial class GameManager : MonoBehaviour {
 	/*Daily Challenge*/
 	// Kept across scene loads: 0/-1 nothing pending, 1 left the game for the tutorial, 2 intro,
 	// 3 menu tutorial, 5 start with the challenge tutorial (timer held until it is closed).
-	public static int cht_taturial_step;
+	public static int cht_tutorial_step;
 
 	/// <summary>
 	/// Today's challenge level (chapter, level): the day count since fixed_date (2019-03-11 when

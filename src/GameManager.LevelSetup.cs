@@ -15,7 +15,7 @@ public partial class GameManager : MonoBehaviour {
 	// The saved current level of the chapter (1-based); set only by LoadStartLevels.
 	private int mainLevelNumber;
 	// The Persian month text, worked out once per run (Awake).
-	private static string checkigVersion = string.Empty;
+	private static string versionMonthText = string.Empty;
 	// Bonus words already credited, in every level; loaded on first use, saved under "hwu".
 	private List<string> usedHiddenWords;
 

@@ -178,7 +178,7 @@ public partial class GameManager : MonoBehaviour {
             {
                 gameRatePanel.SetActive(true);
                 rateLevel++;
-                watingForRating = true;
+                waitingForRating = true;
             }
             PlayerPrefs.SetInt("rateN", rateLevel);
         }
@@ -189,7 +189,7 @@ public partial class GameManager : MonoBehaviour {
         }
 
         // Completion waits until the rating panel clears this flag.
-        while (watingForRating)
+        while (waitingForRating)
         {
             yield return new WaitForEndOfFrame();
         }
@@ -277,7 +277,7 @@ public partial class GameManager : MonoBehaviour {
     bool redWord = false;
     public void NextLevelAndShared()
     {
-        nextLevelX = true;
+        sharingNextLevel = true;
         StartCoroutine(NextLevelAndSharedLerp());
     }
 
@@ -286,7 +286,7 @@ public partial class GameManager : MonoBehaviour {
         GameShared._gameshared.ShareGameFull_Chapter();
         yield return new WaitForSeconds(1.1f);
         NextMainLevels();
-        nextLevelX = false;
+        sharingNextLevel = false;
     }
 
     public void NextMainLevels()
@@ -845,7 +845,7 @@ public partial class GameManager : MonoBehaviour {
         bool wordDelivered = false;
         bool wordArrived = false;
 
-        bool rewardReady = AddHideenWords();
+        bool rewardReady = AddHiddenWords();
         beltanix.Vector2 neHedden = hiddenWordLevel;
 
         anim.enabled = false;
@@ -884,7 +884,7 @@ public partial class GameManager : MonoBehaviour {
         StartCoroutine(HiddenWordUpdate());
     }
 
-    public bool AddHideenWords()
+    public bool AddHiddenWords()
     {
         bool newRew = false;
 

@@ -42,10 +42,10 @@ public partial class GameManager : MonoBehaviour
             return;
         }
         rateWaite = true;
-        StartCoroutine(RateTheGameRerp(rateBool));
+        StartCoroutine(RateTheGameLerp(rateBool));
     }
 
-    IEnumerator RateTheGameRerp(bool rateBool)
+    IEnumerator RateTheGameLerp(bool rateBool)
     {
         yield return new WaitForEndOfFrame();
         if (rateBool)
@@ -54,7 +54,7 @@ public partial class GameManager : MonoBehaviour
             PlayerPrefs.SetInt("rateOk", 1);
             yield return new WaitForSeconds(.5f);
         }
-        watingForRating = false;
+        waitingForRating = false;
         gameRatePanel.SetActive(false);
         openHiddenBookPanel = false;
         CloseWindows();
@@ -77,7 +77,7 @@ public partial class GameManager : MonoBehaviour
     {
         chapterManager.mainRoot.SetActive(false);
 
-        if (lastLoadedChapter)
+        if (chapterListBuilt)
         {
             chapterManager.chapterRoot.SetActive(true);
             // Reopening the menu skips the rebuild and only scrolls; each chapter row is 75 units
@@ -207,7 +207,7 @@ public partial class GameManager : MonoBehaviour
         chapterManager.content.anchoredPosition3D = new Vector3(chapterManager.content.anchoredPosition3D.x, Mathf.Max(0, currentChapterStop - 1) * 75, 0);
 
         // Set only after a full build, so an interrupted coroutine rebuilds next time.
-        lastLoadedChapter = true;
+        chapterListBuilt = true;
         chapterManager.loadingUI.SetActive(false);
         chapterManager.chapterRoot.SetActive(true);
 
@@ -802,7 +802,7 @@ public partial class GameManager : MonoBehaviour
             if (respond_id > 0)
             {
                 // Step 5 is set before starting the challenge so the tutorial does not run again.
-                cht_taturial_step = 5;
+                cht_tutorial_step = 5;
                 Menu_StartDailyChallenge();
             }
         }
@@ -1166,12 +1166,12 @@ public partial class GameManager : MonoBehaviour
         {
             // From the main menu the tutorial starts at once; otherwise step 1 goes back a page,
             // and GoToChallengeTutorial turns step 1 into step 3 after a delay.
-            cht_taturial_step = 3;
+            cht_tutorial_step = 3;
             StartCoroutine(GoToChallengeTutorial());
         }
         else
         {
-            cht_taturial_step = 1;
+            cht_tutorial_step = 1;
             if (clickOff)
             {
                 clickOff.SetActive(true);
@@ -1179,7 +1179,7 @@ public partial class GameManager : MonoBehaviour
             PreviousPage();
         }
 
-        Debug.Log(mainMenu + " , " + cht_taturial_step);
+        Debug.Log(mainMenu + " , " + cht_tutorial_step);
     }
 
     IEnumerator GoToChallengeTutorial()
@@ -1187,15 +1187,15 @@ public partial class GameManager : MonoBehaviour
         // Waits a frame so a step value set in the same frame is seen.
         yield return new WaitForEndOfFrame();
 
-        Debug.Log("cht_taturial_step: " + cht_taturial_step);
+        Debug.Log("cht_tutorial_step: " + cht_tutorial_step);
 
-        if (cht_taturial_step == 1)
+        if (cht_tutorial_step == 1)
         {
-            cht_taturial_step = 3;
+            cht_tutorial_step = 3;
             yield return new WaitForSeconds(1.1f);
         }
 
-        if (cht_taturial_step == 2)
+        if (cht_tutorial_step == 2)
         {
             openHiddenBookPanel = true;
 
@@ -1214,7 +1214,7 @@ public partial class GameManager : MonoBehaviour
             }
         }
 
-        if (cht_taturial_step == 3)
+        if (cht_tutorial_step == 3)
         {
             openHiddenBookPanel = true;
 
@@ -1264,9 +1264,9 @@ public partial class GameManager : MonoBehaviour
 
         // No saved challenge and no tutorial step yet means a first visit, so the tutorial is
         // shown.
-        if (cht_json == string.Empty && cht_taturial_step <= 0)
+        if (cht_json == string.Empty && cht_tutorial_step <= 0)
         {
-            cht_taturial_step = 2;
+            cht_tutorial_step = 2;
             StartCoroutine(GoToChallengeTutorial());
         }
 
@@ -1347,7 +1347,7 @@ public partial class GameManager : MonoBehaviour
         {
             yield return new WaitForSeconds(.1f);
             displayChallengeStartup = false;
-            if (cht_taturial_step <= 0)
+            if (cht_tutorial_step <= 0)
             {
                 Menu_OpenDailyChallenge();
             }

@@ -142,7 +142,7 @@ public partial class GameManager : MonoBehaviour {
 	}
 
 	/*Analytics: GameCenter.OnSendAnalyticsEvent catches its own errors*/
-	void send_chappter_detail() {
+	void send_chapter_detail() {
 		GameCenter.OnSendAnalyticsEvent("Chapters", "Chapter " + chapterNumber + " Level " + levelNumber, GameCenter.market_name, fakeLevel);
 	}
 

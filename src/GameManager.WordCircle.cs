@@ -231,7 +231,7 @@ public partial class GameManager : MonoBehaviour
         }
     }
 
-    char[] GetTotalStringWords(string text)
+    char[] GetWordLetters(string text)
     {
         return text.ToCharArray();
     }
@@ -297,7 +297,7 @@ public partial class GameManager : MonoBehaviour
         }
         if (GameCenter.challengeTimer)
         {
-            if (roundTimerID <= 2 && cht_taturial_step <= 0)
+            if (roundTimerID <= 2 && cht_tutorial_step <= 0)
             {
                 NewStepMessage("شروع نیمه اول");
                 PlaySounds(GetAudioSource(), startChallengeAudio);
@@ -316,7 +316,7 @@ public partial class GameManager : MonoBehaviour
             fakeWordText = mainWordText;
         }
 
-        char[] letters = GetTotalStringWords(fakeWordText);
+        char[] letters = GetWordLetters(fakeWordText);
 
         int len = fakeWordText.Length;
 
@@ -394,7 +394,7 @@ public partial class GameManager : MonoBehaviour
     /// </summary>
     public IEnumerator CircleWordBuilder_Fast(string fakeWordText)
     {
-        char[] letters = GetTotalStringWords(fakeWordText);
+        char[] letters = GetWordLetters(fakeWordText);
 
         int len = fakeWordText.Length;
 
@@ -837,7 +837,7 @@ public partial class GameManager : MonoBehaviour
     /// The id is always added to the in-memory list. It is only written to storage outside
     /// challenge mode.
     /// </summary>
-    void SaveNornmalWordsFinding(int id)
+    void SaveNormalWordsFinding(int id)
     {
         normalWordAdd.Add(id);
         string json_hw = JsonUtility.ToJson(new HiddenWord { hw = normalWordAdd.ToArray() });
@@ -878,7 +878,7 @@ public partial class GameManager : MonoBehaviour
 
     void SaveNormalWords(int id)
     {
-        SaveNornmalWordsFinding(id);
+        SaveNormalWordsFinding(id);
     }
 
     /// <summary>

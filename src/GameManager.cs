@@ -238,14 +238,14 @@ public partial class GameManager : MonoBehaviour {
 	private bool fastChance;
 
 	/*completed Messages*/
-	bool watingForRating;
+	bool waitingForRating;
 	bool rateWaite;
 	public bool completedLevelNow;
 
 	/*NextLevel*/
-	bool lastLoadedChapter;
+	bool chapterListBuilt;
 	private bool nextLevelStart;
-	private bool nextLevelX;
+	private bool sharingNextLevel;
 
 	private bool levelIsBuild;
 	public static bool newLevelInWay;
@@ -381,10 +381,10 @@ public partial class GameManager : MonoBehaviour {
 		LoadAudioStore();
 
 		if (lastVersionText) {
-			// checkigVersion is reused once set, so the month text is worked out at most once per
+			// versionMonthText is reused once set, so the month text is worked out at most once per
 			// run. In the editor the current Persian month is written to the resource file that
 			// builds read back.
-			string monthText = checkigVersion;
+			string monthText = versionMonthText;
 			if (monthText == string.Empty) {
 				if (Application.isEditor) {
 					string pathMonth = Application.dataPath + "/Resources/MonthDate.txt";
@@ -398,7 +398,7 @@ public partial class GameManager : MonoBehaviour {
 				}
 			}
 
-			checkigVersion = monthText;
+			versionMonthText = monthText;
 			lastVersionText.text = "Version " + Application.version + "\n" + monthText;
 		}
 
@@ -461,7 +461,7 @@ public partial class GameManager : MonoBehaviour {
 				GameCenter.SendTag("Level", levelStore.lastLv);
 				GameCenter.SendTag("CurrentLevel", fakeLevel);
 
-				send_chappter_detail();
+				send_chapter_detail();
 
 				Invoke("SetupHiddenWordsAsset", 0.25f);
 				StartCoroutine(SetMessageNotification());
@@ -950,7 +950,7 @@ public partial class GameManager : MonoBehaviour {
 	public void StartChallengeAfterTutorial() {
 		// Setting this to -1 marks the tutorial finished, so the challenge timer setup stops
 		// opening the tutorial.
-		cht_taturial_step = -1;
+		cht_tutorial_step = -1;
 		CloseWindows(false);
 		StartCoroutine(StartChallengeAfterTutorial_Dilay());
 	}
@@ -997,7 +997,7 @@ public partial class GameManager : MonoBehaviour {
 
 		// While a tutorial step is pending, the timer stays paused and the tutorial panel is shown
 		// instead; StartChallengeAfterTutorial resumes it later.
-		if (cht_taturial_step <= 0) {
+		if (cht_tutorial_step <= 0) {
 			chal_time.PauseTimer(false);
 		} else {
 			openHiddenBookPanel = true;

@@ -121,7 +121,7 @@ public class InAppScript : MonoBehaviour
 		if(GameCenter.googleplay_support){
 
 			if(!GetAInternetAccess()){
-				SetMessageToIntenetAccess();
+				SetMessageToInternetAccess();
 				return;
 			}
 			PurchaseURL(id);
@@ -548,7 +548,7 @@ public class InAppScript : MonoBehaviour
 
 	}
 
-	void SetMessageToIntenetAccess(){
+	void SetMessageToInternetAccess(){
 		
 		msgClass msg_class = new msgClass ();
 		msg_class.cancel_button = false;

@@ -161,7 +161,7 @@ public class MobileAds : MonoBehaviour
 
     string adId;
     string adId_challenge;
-    string adId_other;
+    string adId_fullscreen;
 
     IEnumerator CheckingForVideoAds()
     {
@@ -193,7 +193,7 @@ public class MobileAds : MonoBehaviour
     public static int video_max_timer = 0;
     static float video_timer;
 
-    bool fullbannerAd;
+    bool fullscreenAdReady;
 
     public void FullscreenBannerAd(int mode)
     {
@@ -210,7 +210,7 @@ public class MobileAds : MonoBehaviour
 
         RequestAd_Level(zoneid_play, false);
 
-        while (!fullbannerAd)
+        while (!fullscreenAdReady)
         {
             yield return new WaitForEndOfFrame();
         }
@@ -223,7 +223,7 @@ public class MobileAds : MonoBehaviour
 
     string zoneMan = string.Empty;
 
-    public void SetMassageLog(string str)
+    public void SetMessageLog(string str)
     { }
 
     public static TapsellPlusNativeBannerAd nativeAd;
@@ -397,7 +397,7 @@ public class MobileAds : MonoBehaviour
     }
     
     bool canReconnectToVideo = true;
-    string massageLog = string.Empty;
+    string messageLog = string.Empty;
 
     void OnVideoAdsChecking()
     {
@@ -413,13 +413,13 @@ public class MobileAds : MonoBehaviour
 
         if (!GetVideoPlayTime())
         {
-            SetMassageLog("Limited Video is " + GameCenter.max_video_ads);
+            SetMessageLog("Limited Video is " + GameCenter.max_video_ads);
             return;
         }
 
         if (VideoPauseByTime())
         {
-            SetMassageLog("Timer Video is " + video_max_timer + " Sec");
+            SetMessageLog("Timer Video is " + video_max_timer + " Sec");
             return;
         }
 
@@ -438,28 +438,28 @@ public class MobileAds : MonoBehaviour
 
                         OnVideoAdsAvailable();
 
-                        SetMassageLog("onAdAvailable , " + result);
+                        SetMessageLog("onAdAvailable , " + result);
                     },
                     (code, message) =>
                     {
                         Debug.Log("onError");
                         videoAdsStatus.videoAdsAvailable = false;
                         canReconnectToVideo = true;
-                        SetMassageLog("onError");
+                        SetMessageLog("onError");
                     },
                     () =>
                     {
                         Debug.Log("No Ad Available");
                         OnVideoAdsNoAvailable();
                         videoAdsStatus.videoAdsAvailable = false;
-                        SetMassageLog("onNoAdAvailable");
+                        SetMessageLog("onNoAdAvailable");
                     },
                     () =>
                     {
                         Debug.Log("No Network");
                         videoAdsStatus.videoAdsAvailable = false;
                         canReconnectToVideo = true;
-                        SetMassageLog("onNoNetwork");
+                        SetMessageLog("onNoNetwork");
                     }
             );
     }
@@ -474,44 +474,44 @@ public class MobileAds : MonoBehaviour
 
                 OnVideoAdsAvailable();
 
-                SetMassageLog("onAdAvailable , " + result);
+                SetMessageLog("onAdAvailable , " + result);
             },
                     (code, message) =>
                     {
                         Debug.Log("onError");
                         videoAdsStatus.videoAdsAvailable = false;
                         canReconnectToVideo = true;
-                        SetMassageLog("onError");
+                        SetMessageLog("onError");
                     },
                     () =>
                     {
                         Debug.Log("No Ad Available");
                         OnVideoAdsNoAvailable();
                         videoAdsStatus.videoAdsAvailable = false;
-                        SetMassageLog("onNoAdAvailable");
+                        SetMessageLog("onNoAdAvailable");
                     },
                     () =>
                     {
                         Debug.Log("No Network");
                         videoAdsStatus.videoAdsAvailable = false;
                         canReconnectToVideo = true;
-                        SetMassageLog("onNoNetwork");
+                        SetMessageLog("onNoNetwork");
                     }
             );
     }
 
     public void RequestAd_Level(string zone, bool cached)
     {
-        fullbannerAd = false;
+        fullscreenAdReady = false;
 
         Tapsell.TapsellPlus
             .RequestAd(zone, result =>
                     {
                         Debug.Log("Action: onAdAvailable");
-                        adId_other = result;
+                        adId_fullscreen = result;
 
-                        SetMassageLog("onAdAvailable: " + result);
-                        fullbannerAd = true;
+                        SetMessageLog("onAdAvailable: " + result);
+                        fullscreenAdReady = true;
                     },
                     null,
                     null,
@@ -528,11 +528,11 @@ public class MobileAds : MonoBehaviour
 
         else
         {           
-            TpsellBanner();
+            TapsellBanner();
         }
     }
 
-    void TpsellBanner()
+    void TapsellBanner()
     {
         if (GameManager._interface)
         {
@@ -573,23 +573,23 @@ public class MobileAds : MonoBehaviour
                 .RequestNativeBannerAD(this, hameNama_zoneid_main, result =>
                 {
                     Debug.Log("Action: onNativeRequestFilled");
-                    SetMassageLog("nativeAd: onAdAvailable");
+                    SetMessageLog("nativeAd: onAdAvailable");
                     nativeAd = result;
                 },
                         code =>
                         {
                             Debug.Log("Error: " + code);
-                            SetMassageLog("nativeAd: onError - " + code);
+                            SetMessageLog("nativeAd: onError - " + code);
                         },
                         () =>
                         {
                             Debug.Log("No Ad Available");
-                            SetMassageLog("nativeAd: onNoAdAvailable");
+                            SetMessageLog("nativeAd: onNoAdAvailable");
                         },
                         () =>
                         {
                             Debug.Log("No Network");
-                            SetMassageLog("nativeAd: onNoNetwork");
+                            SetMessageLog("nativeAd: onNoNetwork");
                         }
                 );
         }
@@ -618,23 +618,23 @@ public class MobileAds : MonoBehaviour
                 .RequestNativeBannerAD(this, hameNama_zoneid_b, result =>
                 {
                     Debug.Log("Action: onNativeRequestFilled");
-                    SetMassageLog("nativeAd: onAdAvailable");
+                    SetMessageLog("nativeAd: onAdAvailable");
                     nativeAd2 = result;
                 },
                         code =>
                         {
                             Debug.Log("Error: " + code);
-                            SetMassageLog("nativeAd: onError - " + code);
+                            SetMessageLog("nativeAd: onError - " + code);
                         },
                         () =>
                         {
                             Debug.Log("No Ad Available");
-                            SetMassageLog("nativeAd: onNoAdAvailable");
+                            SetMessageLog("nativeAd: onNoAdAvailable");
                         },
                         () =>
                         {
                             Debug.Log("No Network");
-                            SetMassageLog("nativeAd: onNoNetwork");
+                            SetMessageLog("nativeAd: onNoNetwork");
                         }
                 );
         }
@@ -671,7 +671,7 @@ public class MobileAds : MonoBehaviour
         Tapsell.TapsellPlus
                 .ShowAd(adId, (code, message) =>
                 {
-                    SetMassageLog("OnError: " + code + " , " + message);
+                    SetMessageLog("OnError: " + code + " , " + message);
                 },
                 onClose =>
                 {
@@ -680,14 +680,14 @@ public class MobileAds : MonoBehaviour
                 },
                 (result, reward) =>
                 {
-                    SetMassageLog("" + "A.onFinished, adId:" + result + ", rewarded:" + reward);
+                    SetMessageLog("" + "A.onFinished, adId:" + result + ", rewarded:" + reward);
                 });
 
         Tapsell.TapsellPlus.SetRewardCallback((result, reward) =>
         {
             canReconnectToVideo = true;
             Debug.Log("" + "B.onFinished, adId:" + result + ", rewarded:" + reward);
-            SetMassageLog("B.onFinished, adId:" + result + ", rewarded:" + reward);
+            SetMessageLog("B.onFinished, adId:" + result + ", rewarded:" + reward);
 
             OnVideoAdsConfirmed();
         });
@@ -698,7 +698,7 @@ public class MobileAds : MonoBehaviour
     {
         Debug.Log("Open Ads!");
         Tapsell.TapsellPlus
-                .ShowAd(adId_other, null, null, null);
+                .ShowAd(adId_fullscreen, null, null, null);
     }
 
     public void RefreshItemsVideo()
@@ -853,7 +853,7 @@ public class MobileAds : MonoBehaviour
 
         yield return new WaitForSeconds(15f);
 
-        TpsellBanner();
+        TapsellBanner();
     }
 
     #endregion

@@ -8,7 +8,7 @@ public class upload
 
     private Thread threadConnect;
     private string upload_url;
-    private string content_url;
+    private string upload_content;
 
     public upload(string url , string content)
     {
@@ -19,7 +19,7 @@ public class upload
     public void UploadSetup(string url , string content)
     {
         upload_url = url;
-        content_url = content;
+        upload_content = content;
         threadConnect = new Thread(UploadingNow);
         threadConnect.IsBackground = true;
         threadConnect.Start();
@@ -31,7 +31,7 @@ public class upload
         {
             using (var client = new System.Net.Http.HttpClient())
             {
-                var answer = client.PostAsync(upload_url, new System.Net.Http.StringContent(content_url ?? string.Empty)).Result;
+                var answer = client.PostAsync(upload_url, new System.Net.Http.StringContent(upload_content ?? string.Empty)).Result;
                 Debug.Log("Upload: " + (int)answer.StatusCode);
             }
         }
