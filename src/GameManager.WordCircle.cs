@@ -551,7 +551,7 @@ public partial class GameManager : MonoBehaviour
             bool hiddenWord = false;
             int score = 0;
             Vector3 loc = new Vector3(0, 0, 0);
-            int getFoundLevel = -1;
+            int foundWordIndex = -1;
             int selectHidden = -1;
 
             bool submitReject = false;
@@ -597,7 +597,7 @@ public partial class GameManager : MonoBehaviour
                                 wordCompleted[i] = true;
                                 wordCounterCompleted++;
                                 match = true;
-                                getFoundLevel = i;
+                                foundWordIndex = i;
                                 break;
                             }
                             else
@@ -721,13 +721,13 @@ public partial class GameManager : MonoBehaviour
                             PlayerPrefs.SetInt("fcx", fakeLevel);
                         }
 
-                        SaveNormalWords(getFoundLevel);
+                        SaveNormalWords(foundWordIndex);
 
                         if (GameCenter.challengeTimer)
                         {
                             mainAnswerChallengeHelpPanel.gameObject.SetActive(false);
                             mainAnswerChallengeHelpPanel.eventHidden[0].SetActive(false);
-                            AddPoints(getFoundLevel);
+                            AddPoints(foundWordIndex);
                         }
                     }
                 }
