@@ -57,10 +57,10 @@ using System.Collections.Generic;
             for (int i = 0; i < 20; i++)
             {
                 float divisor = 1 + 0.1f * i;
-                if ((float)newHeight / divisor <= 1280f)
+                if (newHeight / divisor <= 1280f)
                 {
-                    newWidth = (int)((float)newWidth / divisor);
-                    newHeight = (int)((float)newHeight / divisor);
+                    newWidth = (int)(newWidth / divisor);
+                    newHeight = (int)(newHeight / divisor);
                     break;
                 }
             }
